@@ -1,0 +1,29 @@
+using MIROLOR.Sdk.Net.Domain.Audio;
+
+namespace MIROLOR.Sdk.Net.Domain.Events;
+
+/// <summary>
+/// Event data for PTT state changed events.
+/// </summary>
+public sealed class PttStateChangedEventArgs : MirolorClientEventArgs
+{
+    /// <summary>
+    /// IsPressed has only an init accessor, so the value is set once at construction and kept only
+    /// in this field.
+    /// </summary>
+    private readonly bool _isPressed;
+
+    /// <summary>
+    /// Sets a value indicating whether the PTT is pressed.
+    /// </summary>
+    public bool IsPressed { init => _isPressed = value; }
+
+    /// <summary>
+    /// Initializes a new instance of <see cref="PttStateChangedEventArgs"/>.
+    /// </summary>
+    /// <param name="isPressed">Whether the PTT is pressed.</param>
+    public PttStateChangedEventArgs(bool isPressed)
+    {
+        IsPressed = isPressed;
+    }
+}

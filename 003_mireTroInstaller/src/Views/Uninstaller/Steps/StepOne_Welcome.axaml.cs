@@ -1,0 +1,16 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using mireTro.Installer.Framework;
+
+namespace mireTro.Installer.Views.Uninstaller.Steps;
+
+public partial class StepOne_Welcome : UserControl
+{
+    /// <summary>
+    /// Holds only fixed text, so no view model is assigned.
+    /// </summary>
+    public StepOne_Welcome()
+    {
+        InitializeComponent();
+    }
+}
