@@ -159,7 +159,7 @@ public class SoundEffectPlayer<TSound> : IDisposable
 
         // Only the playback list is used; the capture list is discarded.
         var result = MiniAudioNative.ma_context_get_devices(_context, out var playbackDevices, out _);
-        if (result != ma_result.ma_result_success || playbackDevices is null)
+        if (result != ma_result.success || playbackDevices is null)
         {
             _logger?.LogWarning("Failed to enumerate playback devices: {Result}", result);
             return [];
@@ -194,7 +194,7 @@ public class SoundEffectPlayer<TSound> : IDisposable
         try
         {
             // Initialize playback device handle
-            _playbackDevice = new ma_device_ptr(isReference: true);
+            _playbackDevice = new ma_device_ptr(allocate: true);
             if (_playbackDevice.pointer == IntPtr.Zero)
             {
                 _logger?.LogError("Failed to allocate playback device");
@@ -210,7 +210,7 @@ public class SoundEffectPlayer<TSound> : IDisposable
             // Resolve device ID if specified
             if (!string.IsNullOrEmpty(deviceId))
             {
-                if (MiniAudioNative.ma_context_get_devices(_context, out var playbackDevices, out _) == ma_result.ma_result_success
+                if (MiniAudioNative.ma_context_get_devices(_context, out var playbackDevices, out _) == ma_result.success
                     && playbackDevices is not null)
                 {
                     var deviceInfo = playbackDevices.FirstOrDefault(d => d.deviceInfo.id.GetDeviceIdString(_backend) == deviceId);
@@ -234,7 +234,7 @@ public class SoundEffectPlayer<TSound> : IDisposable
             deviceConfig.SetDataCallback(_deviceCallback);
 
             var result = MiniAudioNative.ma_device_init(_context, ref deviceConfig, _playbackDevice);
-            if (result != ma_result.ma_result_success)
+            if (result != ma_result.success)
             {
                 _logger?.LogError("Failed to initialize playback device: {Result}", result);
                 _playbackDevice.Free();
@@ -243,7 +243,7 @@ public class SoundEffectPlayer<TSound> : IDisposable
 
             // Start device
             result = MiniAudioNative.ma_device_start(_playbackDevice);
-            if (result != ma_result.ma_result_success)
+            if (result != ma_result.success)
             {
                 _logger?.LogError("Failed to start playback device: {Result}", result);
                 // The device was initialized, so it must be uninitialized before its handle is
@@ -300,10 +300,10 @@ public class SoundEffectPlayer<TSound> : IDisposable
         try
         {
             // Initialize logging
-            _logHandle = new ma_log_ptr(isReference: true);
+            _logHandle = new ma_log_ptr(allocate: true);
             // A logging failure is not fatal; context setup continues without it.
             var result = MiniAudioNative.ma_log_init(_logHandle);
-            if (result != ma_result.ma_result_success)
+            if (result != ma_result.success)
             {
                 _logger?.LogWarning("Failed to initialize MiniAudio logging");
             }
@@ -314,14 +314,14 @@ public class SoundEffectPlayer<TSound> : IDisposable
             MiniAudioNative.ma_log_register_callback(_logHandle, logCallbackStruct);
 
             // Initialize context
-            _context = new ma_context_ptr(isReference: true);
+            _context = new ma_context_ptr(allocate: true);
             var contextConfig = MiniAudioNative.ma_context_config_init();
             // Routes miniaudio's own messages through LogCallback into the ILogger.
             contextConfig.pLog = _logHandle;
 
             // An empty backend list lets miniaudio choose from its default backend order.
             result = MiniAudioNative.ma_context_init([], ref contextConfig, _context);
-            if (result != ma_result.ma_result_success)
+            if (result != ma_result.success)
             {
                 _logger?.LogError("Failed to initialize MiniAudio context: {Result}", result);
                 return;

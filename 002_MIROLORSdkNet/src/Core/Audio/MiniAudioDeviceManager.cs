@@ -87,8 +87,8 @@ internal class MiniAudioDeviceManager : IDisposable
         _captureDeviceNotificationCallback = CaptureDeviceNotificationCallback;
         _logCallback = LogCallback;
 
-        InitializeContext();
         InitializeLogging();
+        InitializeContext();
     }
 
     public void SetCaptureSink(ISampleSink sink)
@@ -184,7 +184,7 @@ internal class MiniAudioDeviceManager : IDisposable
     private void InitializeContext()
     {
         var config = MiniAudioNative.ma_context_config_init();
-        // The log handle is attached to the config here, but InitializeLogging runs after this
+        // The log handle is attached to the config here; InitializeLogging has run before this
         // method in the constructor.
         config.pLog = _logHandle;
 

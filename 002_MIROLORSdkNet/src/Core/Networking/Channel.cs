@@ -128,7 +128,7 @@ namespace MIROLOR.Sdk.Net.Core.Networking
 
             try
             {
-                using (var cipher = new NaCl.Core.ChaCha20Poly1305(aeadTransmitKey))
+                using (var cipher = new System.Security.Cryptography.ChaCha20Poly1305(aeadTransmitKey))
                 {
                     var cipherText = cipherOut.Slice(0, plainIn.Length);
                     // The tag sits directly after the ciphertext, so the output is
@@ -172,7 +172,7 @@ namespace MIROLOR.Sdk.Net.Core.Networking
 
             try
             {
-                using (var cipher = new NaCl.Core.ChaCha20Poly1305(aeadReceiveKey))
+                using (var cipher = new System.Security.Cryptography.ChaCha20Poly1305(aeadReceiveKey))
                 {
                     var plainOut = bodyOut.Slice(0, returnValue);
                     // Throws when the tag does not match, which lands in the catch and returns 0.

@@ -93,8 +93,8 @@ internal class RadioSimulation : ISampleSink, ICompressedFrameSink, IDisposable
 
         _udpChannel.RegisterDtoHandler("AR", HandleAudioRx);
 
-        _headsetDevice = new OutputAudioDevice(this, headset: true);
-        _speakerDevice = new OutputAudioDevice(this, headset: false);
+        _headsetDevice = new OutputAudioDevice(this, onHeadset: true);
+        _speakerDevice = new OutputAudioDevice(this, onHeadset: false);
         _headsetState = new OutputDeviceState();
         _speakerState = new OutputDeviceState();
 
@@ -463,14 +463,13 @@ internal class RadioSimulation : ISampleSink, ICompressedFrameSink, IDisposable
         }
 
         var length = compressedData.Length;
-        // The rented array can be longer than length. Audio holds the whole array, so the
-        // serializer is expected to use only the copied prefix. The array goes back to the pool
-        // right after SendDto, so the packet must be fully serialized by then.
+        // The rented array can be longer than length, so Audio gets only the copied prefix; any
+        // trailing bytes would corrupt the Opus frame at the receiver.
         var buffer = ArrayPool<byte>.Shared.Rent(length);
         try
         {
             compressedData.CopyTo(buffer.AsSpan(0, length));
-            audioPacket.Audio = buffer;
+            audioPacket.Audio = buffer[..length];
             _udpChannel.SendDto(audioPacket);
         }
         finally
@@ -618,6 +617,64 @@ internal class RadioSimulation : ISampleSink, ICompressedFrameSink, IDisposable
     }
 
     /// <summary>
+    /// The mixer's entry point, called by the output device for each 960-sample frame. Every remote
+    /// voice source of the device is pulled once into the sample cache, each radio then mixes its
+    /// share, and the result is written mono, or as interleaved left/right pairs (1920 samples)
+    /// when the headset's channels are split.
+    /// </summary>
+    internal void GetAudioFrame(Span<float> bufferOut, bool onHeadset)
+    {
+        const int frameLength = 960;
+        var state = onHeadset ? _headsetState : _speakerState;
+        var sampleCache = onHeadset ? _headsetSampleCache : _speakerSampleCache;
+        var bufferPool = onHeadset ? _headsetStreamBufferPool : _speakerStreamBufferPool;
+        var hfNoiseAddedThisFrame = false;
+
+        state.MixingBuffer.AsSpan().Clear();
+        state.LeftMixingBuffer.AsSpan().Clear();
+        state.RightMixingBuffer.AsSpan().Clear();
+
+        // The state lock is taken before the stream lock, the same order as the RX path, which
+        // releases the state lock before it takes the stream lock.
+        using (_stateLock.EnterScope())
+        using (_streamLock.EnterScope())
+        {
+            sampleCache.Clear();
+            var used = 0;
+            foreach (var meta in (onHeadset ? _headsetIncomingStreams : _speakerIncomingStreams).Values)
+            {
+                if (!meta.Source.IsActive)
+                    continue;
+                if (used == bufferPool.Count)
+                    bufferPool.Add(new float[frameLength]);
+                var samples = bufferPool[used++];
+                if (meta.Source.GetAudioFrame(samples) == SourceStatus.Ok)
+                    sampleCache[meta.Source] = samples;
+            }
+
+            foreach (var (radioId, _) in GetOrderedRadioEntries())
+            {
+                ProcessRadio(sampleCache, radioId, onHeadset, ref hfNoiseAddedThisFrame);
+            }
+        }
+
+        if (onHeadset && _splitAudioChannels && bufferOut.Length >= 2 * frameLength)
+        {
+            for (int i = 0; i < frameLength; i++)
+            {
+                bufferOut[2 * i] = state.MixingBuffer[i] + state.LeftMixingBuffer[i];
+                bufferOut[2 * i + 1] = state.MixingBuffer[i] + state.RightMixingBuffer[i];
+            }
+            return;
+        }
+
+        for (int i = 0; i < frameLength && i < bufferOut.Length; i++)
+        {
+            bufferOut[i] = state.MixingBuffer[i] + state.LeftMixingBuffer[i] + state.RightMixingBuffer[i];
+        }
+    }
+
+    /// <summary>
     /// This returns false only when the effect did not complete a frame. A missing effect or a zero
     /// gain counts as success, so the caller does not reset anything in that case.
     /// </summary>
@@ -625,7 +682,7 @@ internal class RadioSimulation : ISampleSink, ICompressedFrameSink, IDisposable
     {
         if (effect != null && gain > 0f)
         {
-            if (effect.GetAudioFrame(state.FetchBuffer) != AudioFrameResult.Completed)
+            if (effect.GetAudioFrame(state.FetchBuffer) != SourceStatus.Ok)
                 return false;
 
             MixBuffers(state.ChannelBuffer, state.FetchBuffer, gain);

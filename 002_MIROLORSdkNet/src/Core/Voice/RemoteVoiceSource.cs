@@ -118,7 +118,7 @@ internal sealed class RemoteVoiceSource : IDisposable
                         new ReadOnlySpan<byte>(opusFrame, 0, opusFrameSize),
                         bufferOut.Slice(0, 960),
                         960,
-                        decodeFec: false
+                        decode_fec: false
                     );
                     _consecutiveSilentFrames = 0;
                     // The jitter buffer rented this array, so it goes back to the pool here once
@@ -141,7 +141,7 @@ internal sealed class RemoteVoiceSource : IDisposable
                             [], // Empty input triggers PLC
                             bufferOut.Slice(0, 960),
                             960,
-                            decodeFec: false
+                            decode_fec: false
                         );
                         _consecutiveSilentFrames++;
                     }

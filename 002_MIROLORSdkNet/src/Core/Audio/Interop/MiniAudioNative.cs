@@ -204,7 +204,7 @@ internal static class MiniAudioNative
         {
             nuint backendCount;
             var result = ma_get_enabled_backends(pBackends, 15, &backendCount);
-            if (result != ma_result.MA_SUCCESS)
+            if (result != ma_result.success)
             {
                 return new Dictionary<ma_backend, string>();
             }
@@ -244,8 +244,8 @@ internal static class MiniAudioNative
     /// </summary>
     public static unsafe ma_result ma_context_get_devices(
         ma_context_ptr pContext,
-        out ma_device_info_ex[] ppPlaybackDeviceInfos, 
-        out ma_device_info_ex[] ppCaptureDeviceInfos)
+        out MaDeviceInfo[] ppPlaybackDeviceInfos, 
+        out MaDeviceInfo[] ppCaptureDeviceInfos)
     {
         ppPlaybackDeviceInfos = null;
         ppCaptureDeviceInfos = null;
@@ -255,11 +255,11 @@ internal static class MiniAudioNative
         ma_device_info* captureDeviceInfos = null;
         // The native info arrays are owned by the context, not by this method.
         var result = ma_context_get_devices(pContext, &playbackDeviceInfos, &playbackDeviceCount, &captureDeviceInfos, &captureDeviceCount);
-        if (result != ma_result.MA_SUCCESS) return result;
+        if (result != ma_result.success) return result;
 
         if ((nint)playbackDeviceInfos != 0 && playbackDeviceCount > 0)
         {
-            ppPlaybackDeviceInfos = new ma_device_info_ex[playbackDeviceCount];
+            ppPlaybackDeviceInfos = new MaDeviceInfo[playbackDeviceCount];
             for (var n = 0; n < playbackDeviceCount; n++)
             {
                 ppPlaybackDeviceInfos[n].deviceInfo = playbackDeviceInfos[n];
@@ -272,7 +272,7 @@ internal static class MiniAudioNative
 
         if ((nint)captureDeviceInfos != 0 && captureDeviceCount > 0)
         {
-            ppCaptureDeviceInfos = new ma_device_info_ex[captureDeviceCount];
+            ppCaptureDeviceInfos = new MaDeviceInfo[captureDeviceCount];
             for (var n = 0; n < captureDeviceCount; n++)
             {
                 ppCaptureDeviceInfos[n].deviceInfo = captureDeviceInfos[n];

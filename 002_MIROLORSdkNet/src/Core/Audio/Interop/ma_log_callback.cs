@@ -1,5 +1,3 @@
-using MIROLOR.Sdk.Net.Core.Audio.Interop.ApiHelpers.Miniaudio;
-using MIROLOR.Sdk.Net.Utils;
 
 namespace MIROLOR.Sdk.Net.Core.Audio.Interop;
 

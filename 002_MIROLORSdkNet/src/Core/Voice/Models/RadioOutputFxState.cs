@@ -10,5 +10,5 @@ internal sealed class RadioOutputFxState {
     /// </summary>
     public SineToneSource BlockTone { get; } = new(180);
     public SineToneSource AcBusTone { get; } = new(400);
-    public Distort Distort { get; } = new();
+    public Distort Distort { get; } = new(48000);
 }
