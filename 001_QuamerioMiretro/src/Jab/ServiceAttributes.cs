@@ -19,7 +19,7 @@ namespace Jab
         readonly System.Type implementationType;
         string factory;
 
-        public string Factory { set => factory = value; }
+        public string Factory { get => factory; set => factory = value; }
 
         public SingletonAttribute(System.Type serviceType) => this.serviceType = serviceType;
         public SingletonAttribute(System.Type serviceType, System.Type implementationType)
@@ -39,7 +39,7 @@ namespace Jab
         readonly System.Type serviceType;
         string factory;
 
-        public string Factory { set => factory = value; }
+        public string Factory { get => factory; set => factory = value; }
 
         public TransientAttribute(System.Type serviceType) => this.serviceType = serviceType;
     }

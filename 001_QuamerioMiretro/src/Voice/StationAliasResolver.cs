@@ -125,7 +125,7 @@ namespace Quamerio.Miretro.Voice
                 return frequencyHz;
             }
 
-            return (uint)(FrequencyFormatter.Normalize((int)(frequencyHz / 1000)) * 1000);
+            return (uint)FrequencyFormatter.Normalize((int)frequencyHz);
         }
 
         /// <summary>

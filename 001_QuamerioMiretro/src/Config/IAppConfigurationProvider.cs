@@ -1,0 +1,18 @@
+namespace Quamerio.Miretro.Config;
+
+public interface IAppConfigurationProvider
+{
+    /// <summary>
+    /// Where the remote configuration is read from; set it before Initialize to use another one.
+    /// </summary>
+    string ConfigurationUrl { get; set; }
+
+    string VersionUrl { get; }
+    string TypeCodesUrl { get; }
+    string MetarUrl { get; }
+
+    /// <summary>
+    /// Loads the remote configuration; throws when it cannot be read.
+    /// </summary>
+    Task Initialize();
+}

@@ -1,0 +1,7 @@
+namespace Quamerio.Miretro.Events;
+
+/// <summary>
+/// Voice reception ended on a tuned frequency (Hz).
+/// </summary>
+public record FrequencyRxEnd(
+    uint Frequency);

@@ -1,0 +1,7 @@
+namespace Quamerio.Miretro.Events;
+
+/// <summary>
+/// Text sent by the network server itself.
+/// </summary>
+public record ServerMessageReceived(
+    string Message);

@@ -1,0 +1,8 @@
+namespace Quamerio.Miretro.Networking;
+
+public enum NetworkConnectionStatus
+{
+    Disconnected,
+    Connecting,
+    Connected
+}

@@ -1,0 +1,7 @@
+namespace Quamerio.Miretro.Networking.TypeCodes;
+
+public interface ITypeCodesDatabase
+{
+    Task DownloadTypeCodes();
+    IEnumerable<TypeCodeItem> GetAll();
+}

@@ -1,0 +1,6 @@
+namespace Quamerio.Miretro.Updates;
+
+public interface IVersionChecker
+{
+    Task<UpdateCheckResult> CheckForUpdatesAsync();
+}

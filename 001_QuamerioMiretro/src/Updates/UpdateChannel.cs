@@ -1,0 +1,7 @@
+namespace Quamerio.Miretro.Updates;
+
+public enum UpdateChannel
+{
+    Stable,
+    Beta
+}

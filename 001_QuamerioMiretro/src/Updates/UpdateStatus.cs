@@ -1,0 +1,9 @@
+namespace Quamerio.Miretro.Updates;
+
+public enum UpdateStatus
+{
+    NoUpdate,
+    UpToDate = NoUpdate,
+    UpdateAvailable,
+    MandatoryUpdate
+}

@@ -1,0 +1,6 @@
+namespace Quamerio.Miretro.Weather;
+
+public interface IMetarRepository
+{
+    Task<string> RequestMetar(string station);
+}
