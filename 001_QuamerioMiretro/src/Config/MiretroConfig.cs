@@ -122,7 +122,8 @@ public class MiretroConfig : IMiretroConfig
             return "";
 
         using var cipher = CreateCipher();
-        return Convert.ToBase64String(cipher.EncryptEcb(Encoding.UTF8.GetBytes(value), PaddingMode.PKCS7));
+        var payload = Encoding.UTF8.GetBytes(value);
+        return Convert.ToBase64String(cipher.CreateEncryptor().TransformFinalBlock(payload, 0, payload.Length));
     }
 
     private static string Decrypt(string value)
@@ -133,7 +134,8 @@ public class MiretroConfig : IMiretroConfig
         try
         {
             using var cipher = CreateCipher();
-            return Encoding.UTF8.GetString(cipher.DecryptEcb(Convert.FromBase64String(value), PaddingMode.PKCS7));
+            var payload = Convert.FromBase64String(value);
+            return Encoding.UTF8.GetString(cipher.CreateDecryptor().TransformFinalBlock(payload, 0, payload.Length));
         }
         catch (Exception e) when (e is FormatException or CryptographicException)
         {

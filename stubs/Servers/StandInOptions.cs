@@ -1,0 +1,19 @@
+namespace Servers;
+
+/// <summary>
+/// The stand-in's ports, each given as "--name value" with a default.
+/// </summary>
+public record StandInOptions(int HttpPort)
+{
+    public const int DefaultHttpPort = 5080;
+
+    public static StandInOptions Parse(string[] args)
+    {
+        var values = new Dictionary<string, string>();
+        for (var i = 0; i + 1 < args.Length; i += 2)
+            values[args[i]] = args[i + 1];
+
+        int Port(string name, int fallback) => values.TryGetValue(name, out var v) ? int.Parse(v) : fallback;
+        return new StandInOptions(Port("--http-port", DefaultHttpPort));
+    }
+}
