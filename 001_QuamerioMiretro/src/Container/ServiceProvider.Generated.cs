@@ -1,0 +1,129 @@
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using Jab;
+using Quamerio.Miretro.Config;
+using Quamerio.Miretro.Io;
+using Quamerio.Miretro.Logging;
+using Quamerio.Miretro.Networking.TypeCodes;
+using Quamerio.Miretro.Sounds;
+using Quamerio.Miretro.Ui.MessagesArea;
+using Quamerio.Miretro.Updates;
+using Quamerio.Miretro.Weather;
+
+namespace Quamerio.Miretro.Container
+{
+    // The resolution code Jab would generate from the attributes in ServiceProvider.cs, written by
+    // hand because the generator is not available. Each registration adds its interface, and a
+    // field plus getter for a singleton; every disposable it creates is disposed with the container.
+    [GeneratedCode("Jab", null)]
+    partial class ServiceProvider : IDisposable,
+        IServiceProvider<IMiretroConfig>,
+        IServiceProvider<IDownloader>,
+        IServiceProvider<ISoundManager>,
+        IServiceProvider<IMetarRepository>,
+        IServiceProvider<ITypeCodesDatabase>,
+        IServiceProvider<IAppConfigurationProvider>,
+        IServiceProvider<IVersionChecker>,
+        IServiceProvider<IUpdateExecutor>,
+        IServiceProvider<ErrorToEventSink>,
+        IServiceProvider<IChatSessionRegistry>
+    {
+        private MiretroConfig? _IMiretroConfig;
+        private Downloader? _IDownloader;
+        private SoundManager? _ISoundManager;
+        private MetarRepository? _IMetarRepository;
+        private TypeCodesDatabase? _ITypeCodesDatabase;
+        private AppConfigurationProvider? _IAppConfigurationProvider;
+        private VersionChecker? _IVersionChecker;
+        private UpdateExecutor? _IUpdateExecutor;
+        private ErrorToEventSink? _ErrorToEventSink;
+        private ChatSessionRegistry? _IChatSessionRegistry;
+        private List<object>? _disposables;
+
+        IMiretroConfig IServiceProvider<IMiretroConfig>.GetService() =>
+            Singleton(ref _IMiretroConfig, () => new MiretroConfig());
+
+        IDownloader IServiceProvider<IDownloader>.GetService() =>
+            Singleton(ref _IDownloader, () => new Downloader());
+
+        ISoundManager IServiceProvider<ISoundManager>.GetService() =>
+            Singleton(ref _ISoundManager, () => new SoundManager(GetService<IMiretroConfig>()));
+
+        IMetarRepository IServiceProvider<IMetarRepository>.GetService() =>
+            Singleton(ref _IMetarRepository, () => new MetarRepository(GetService<IAppConfigurationProvider>(), GetService<IDownloader>()));
+
+        ITypeCodesDatabase IServiceProvider<ITypeCodesDatabase>.GetService() =>
+            Singleton(ref _ITypeCodesDatabase, () => new TypeCodesDatabase(GetService<IAppConfigurationProvider>(), GetService<IDownloader>()));
+
+        IAppConfigurationProvider IServiceProvider<IAppConfigurationProvider>.GetService() =>
+            Singleton(ref _IAppConfigurationProvider, () => new AppConfigurationProvider(GetService<IDownloader>()));
+
+        IVersionChecker IServiceProvider<IVersionChecker>.GetService() =>
+            Singleton(ref _IVersionChecker, () => new VersionChecker(GetService<IAppConfigurationProvider>(), GetService<IMiretroConfig>(), GetService<IDownloader>()));
+
+        IUpdateExecutor IServiceProvider<IUpdateExecutor>.GetService() =>
+            Singleton(ref _IUpdateExecutor, () => new UpdateExecutor(GetService<IDownloader>(), GetService<IAppConfigurationProvider>(), GetService<IMiretroConfig>()));
+
+        ErrorToEventSink IServiceProvider<ErrorToEventSink>.GetService() =>
+            Singleton(ref _ErrorToEventSink, () => new ErrorToEventSink());
+
+        IChatSessionRegistry IServiceProvider<IChatSessionRegistry>.GetService() =>
+            Singleton(ref _IChatSessionRegistry, () => new ChatSessionRegistry());
+
+        [DebuggerHidden]
+        public T GetService<T>() => this is IServiceProvider<T> provider
+            ? provider.GetService()
+            : throw JabHelpers.CreateServiceNotFoundException<T>();
+
+        /// <summary>
+        /// Disposes what the container created, newest first.
+        /// </summary>
+        public void Dispose()
+        {
+            List<object>? disposables;
+            lock (this)
+            {
+                disposables = _disposables;
+                _disposables = null;
+            }
+
+            if (disposables == null)
+                return;
+
+            for (var i = disposables.Count - 1; i >= 0; i--)
+            {
+                (disposables[i] as IDisposable)?.Dispose();
+            }
+        }
+
+        // A singleton is created once, under the container's lock.
+        private TImplementation Singleton<TImplementation>(ref TImplementation? field, Func<TImplementation> create)
+            where TImplementation : class
+        {
+            if (field == default)
+                lock (this)
+                    if (field == default)
+                    {
+                        field = create();
+                        TryAddDisposable(field);
+                    }
+
+            return field;
+        }
+
+        // A transient is created on every resolution; a disposable one is still disposed with the
+        // container.
+        private TImplementation Transient<TImplementation>(TImplementation value)
+        {
+            TryAddDisposable(value);
+            return value;
+        }
+
+        private void TryAddDisposable(object? value)
+        {
+            if (value is IDisposable)
+                lock (this)
+                    (_disposables ??= new List<object>()).Add(value);
+        }
+    }
+}
