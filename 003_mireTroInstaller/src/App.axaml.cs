@@ -29,6 +29,8 @@ public class App : Application
         TaskScheduler.UnobservedTaskException += OnUnobservedTaskException;
         Dispatcher.UIThread.UnhandledException += UIThread_UnhandledException;
         AvaloniaXamlLoader.Load(this);
+        // The Blue, CheckBox and DarkTextBox themes are built in code (Ui/Themes).
+        Ui.Themes.ey.AddThemes(Resources);
     }
 
     public override void OnFrameworkInitializationCompleted()

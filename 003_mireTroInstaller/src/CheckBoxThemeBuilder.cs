@@ -132,7 +132,7 @@ public partial class CheckBoxThemeBuilder
         /// </summary>
         private static void BindToTemplatedParent(AvaloniaObject target, AvaloniaProperty property, AvaloniaProperty source)
         {
-            IBinding binding = new TemplateBinding(source);
+            BindingBase binding = new TemplateBinding(source);
             target.Bind(property, binding);
         }
     }

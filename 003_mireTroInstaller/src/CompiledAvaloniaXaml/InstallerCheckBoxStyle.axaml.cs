@@ -1,4 +1,4 @@
-namespace CompiledAvaloniaXaml
+namespace mireTro.Installer.Ui.Themes
 {
     public partial class CheckBoxThemeBuilder
     {

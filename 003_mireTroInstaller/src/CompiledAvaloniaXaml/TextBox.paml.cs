@@ -19,7 +19,7 @@ using Avalonia.Metadata;
 using Avalonia.Platform;
 #pragma warning disable 612, 618
 #nullable enable
-namespace CompiledAvaloniaXaml {
+namespace mireTro.Installer.Ui.Themes {
     public partial class ey
     {
         private partial class XamlClosure_5

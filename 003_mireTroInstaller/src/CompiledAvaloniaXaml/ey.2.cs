@@ -3,7 +3,7 @@
 #pragma warning disable 618
 #pragma warning disable 219
 #pragma warning disable 169
-namespace CompiledAvaloniaXaml
+namespace mireTro.Installer.Ui.Themes
 {
     public partial class ey
     {
@@ -18,7 +18,7 @@ namespace CompiledAvaloniaXaml
                 // The context carries the resource URI of the check box style, which is used to
                 // resolve relative resources and for diagnostics.
                 var __parentContext = new global::XamlIlContext.Context<global::Avalonia.Controls.ResourceDictionary>(p, 
-                new object[]{(object)(global::CompiledAvaloniaXaml.ey.fc.Singleton)}
+                new object[]{(object)(global::mireTro.Installer.Ui.Themes.ey.fc.Singleton)}
                 , @"avares://mireTro-Installer/Ui/Styles/CheckBox.axaml");
                 // With no service provider, or no root object, RootObject stays unset and the
                 // context still builds.
@@ -86,12 +86,12 @@ namespace CompiledAvaloniaXaml
             // cover the box and the label together, not the 20-pixel box alone.
             __gen_9.SetValue(global::Avalonia.Controls.Grid.ColumnSpanProperty, 2, global::Avalonia.Data.BindingPriority.Template);
             var __gen_10 = __gen_9;
-                        global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_10,global::Avalonia.Controls.Border.BackgroundProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.BackgroundProperty).ProvideValue(), null);
+                        __gen_10.Bind(global::Avalonia.Controls.Border.BackgroundProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.BackgroundProperty).ProvideValue());
             var __gen_11 = __gen_10;
-                        global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_11,global::Avalonia.Controls.Border.BorderBrushProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.BorderBrushProperty).ProvideValue(), null);
+                        __gen_11.Bind(global::Avalonia.Controls.Border.BorderBrushProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.BorderBrushProperty).ProvideValue());
             var __gen_12 = __gen_11;
-                        global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_12,global::Avalonia.Controls.Border.BorderThicknessProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.BorderThicknessProperty).ProvideValue(), null);
-                        global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_12,global::Avalonia.Controls.Border.CornerRadiusProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.CornerRadiusProperty).ProvideValue());
+                        __gen_12.Bind(global::Avalonia.Controls.Border.BorderThicknessProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.BorderThicknessProperty).ProvideValue());
+                        __gen_12.Bind(global::Avalonia.Controls.Border.CornerRadiusProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.CornerRadiusProperty).ProvideValue());
                 ((global::System.ComponentModel.ISupportInitialize)(__gen_6)).EndInit();
             var __gen_13 = __gen_2.Children;
             var __gen_14 = new global::Avalonia.Controls.Grid();
@@ -137,17 +137,17 @@ namespace CompiledAvaloniaXaml
                 // stays unset.
                 var __gen_25_binding = new global::Avalonia.Markup.Xaml.MarkupExtensions.DynamicResourceExtension((object)"CheckBoxCheckBackgroundFillUnchecked").ProvideValue(__parentContext);
                 __parentContext.ProvideTargetProperty = null;
-                            global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_25,global::Avalonia.Controls.Border.BackgroundProperty, __gen_25_binding, null);
+                            __gen_25.Bind(global::Avalonia.Controls.Border.BackgroundProperty, __gen_25_binding);
                 var __gen_26 = __gen_25;
                 __parentContext.ProvideTargetProperty = global::Avalonia.Controls.Border.BorderThicknessProperty;
                 // Border thickness comes from a theme resource, unlike the fixed border brush.
                 var __gen_26_binding = new global::Avalonia.Markup.Xaml.MarkupExtensions.DynamicResourceExtension((object)"CheckBoxBorderThemeThickness").ProvideValue(__parentContext);
                 __parentContext.ProvideTargetProperty = null;
-                            global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_26,global::Avalonia.Controls.Border.BorderThicknessProperty, __gen_26_binding, null);
+                            __gen_26.Bind(global::Avalonia.Controls.Border.BorderThicknessProperty, __gen_26_binding);
             var __gen_27 = __gen_26;
                             // The inner box shares the control's CornerRadius with the outer
                             // border, so both round the same way.
-                            global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_27,global::Avalonia.Controls.Border.CornerRadiusProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.CornerRadiusProperty).ProvideValue());
+                            __gen_27.Bind(global::Avalonia.Controls.Border.CornerRadiusProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.CornerRadiusProperty).ProvideValue());
                 // Layout rounding is off on the 20x20 box so its edges are not snapped to whole
                 // pixels when the view is scaled.
                 __gen_27.SetValue(global::Avalonia.Layout.Layoutable.UseLayoutRoundingProperty, false, global::Avalonia.Data.BindingPriority.Template);
@@ -212,7 +212,7 @@ namespace CompiledAvaloniaXaml
                 // expected to swap it through styles.
                 var __gen_52_binding = new global::Avalonia.Markup.Xaml.MarkupExtensions.DynamicResourceExtension((object)"CheckBoxCheckGlyphForegroundUnchecked").ProvideValue(__parentContext);
                 __parentContext.ProvideTargetProperty = null;
-                            global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_52,global::Avalonia.Controls.Shapes.Shape.FillProperty, __gen_52_binding, null);
+                            __gen_52.Bind(global::Avalonia.Controls.Shapes.Shape.FillProperty, __gen_52_binding);
                 // Uniform stretch keeps the glyph's aspect ratio while it fills the panel.
                 __gen_52.SetValue(global::Avalonia.Controls.Shapes.Shape.StretchProperty, global::Avalonia.Media.Stretch.Uniform, global::Avalonia.Data.BindingPriority.Template);
                 __gen_52.SetValue(global::Avalonia.Layout.Layoutable.VerticalAlignmentProperty, global::Avalonia.Layout.VerticalAlignment.Center, global::Avalonia.Data.BindingPriority.Template);
@@ -237,7 +237,7 @@ namespace CompiledAvaloniaXaml
             __gen_55.Name = "ContentPresenter";
             var __name_obj___4 = __gen_55;
             __parentContext.AvaloniaNameScope.Register("ContentPresenter",__name_obj___4);
-                        global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_57,global::Avalonia.Controls.Presenters.ContentPresenter.ContentTemplateProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.ContentControl.ContentTemplateProperty).ProvideValue());
+                        __gen_57.Bind(global::Avalonia.Controls.Presenters.ContentPresenter.ContentTemplateProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.ContentControl.ContentTemplateProperty).ProvideValue());
             var __gen_58 = __gen_57;
                     // Content goes through the dynamic setter because its type is only known at
                     // runtime. It still uses Template priority like the other template values.
@@ -245,13 +245,13 @@ namespace CompiledAvaloniaXaml
             var __gen_59 = __gen_58;
                             // The control's Padding becomes the presenter's Margin. Padding
                             // therefore insets only the label, never the box.
-                            global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_59,global::Avalonia.Layout.Layoutable.MarginProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.PaddingProperty).ProvideValue());
+                            __gen_59.Bind(global::Avalonia.Layout.Layoutable.MarginProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.Primitives.TemplatedControl.PaddingProperty).ProvideValue());
                 // With access keys recognized, an underscore in the label text marks its access
                 // key rather than being shown.
                 __gen_59.SetValue(global::Avalonia.Controls.Presenters.ContentPresenter.RecognizesAccessKeyProperty, true, global::Avalonia.Data.BindingPriority.Template);
-                            global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_59,global::Avalonia.Layout.Layoutable.HorizontalAlignmentProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.ContentControl.HorizontalContentAlignmentProperty).ProvideValue());
+                            __gen_59.Bind(global::Avalonia.Layout.Layoutable.HorizontalAlignmentProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.ContentControl.HorizontalContentAlignmentProperty).ProvideValue());
             var __gen_60 = __gen_59;
-                            global::Avalonia.AvaloniaObjectExtensions.Bind(__gen_60,global::Avalonia.Layout.Layoutable.VerticalAlignmentProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.ContentControl.VerticalContentAlignmentProperty).ProvideValue());
+                            __gen_60.Bind(global::Avalonia.Layout.Layoutable.VerticalAlignmentProperty, new global::Avalonia.Data.TemplateBinding(global::Avalonia.Controls.ContentControl.VerticalContentAlignmentProperty).ProvideValue());
                 // Label text wraps inside the star column instead of overflowing the control.
                 __gen_60.SetValue(global::Avalonia.Controls.Presenters.ContentPresenter.TextWrappingProperty, global::Avalonia.Media.TextWrapping.Wrap, global::Avalonia.Data.BindingPriority.Template);
             // The label sits in the star column, next to the box column.

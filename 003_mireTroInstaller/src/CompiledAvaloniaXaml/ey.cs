@@ -12,7 +12,7 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 
-namespace CompiledAvaloniaXaml {
+namespace mireTro.Installer.Ui.Themes {
     public partial class ey {
         private partial class XamlClosure_3 {
             /// <summary>

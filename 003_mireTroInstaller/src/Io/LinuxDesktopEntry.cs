@@ -1,17 +1,29 @@
 namespace mireTro.Installer.Io;
 
 /// <summary>
-/// Entry point kept callable on every platform; the shown body performs no work.
+/// Writes the desktop menu entry that starts the installed Linux client.
 /// </summary>
 public static class LinuxDesktopEntry
 {
     /// <summary>
-    ///     Does nothing.
+    ///     Creates or replaces mireTro.desktop in the user's applications folder
+    ///     ($XDG_DATA_HOME/applications, by default ~/.local/share/applications).
     /// </summary>
     /// <param name="appImagePath">
-    ///     Ignored.
+    ///     The installed client executable the entry starts.
     /// </param>
     public static void CreateOrUpdate(string appImagePath)
     {
+        var applications = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "applications");
+        Directory.CreateDirectory(applications);
+        File.WriteAllText(Path.Combine(applications, "mireTro.desktop"),
+            "[Desktop Entry]\n" +
+            "Type=Application\n" +
+            "Name=mireTro\n" +
+            "Comment=Flight simulation network client\n" +
+            $"Exec=\"{appImagePath}\"\n" +
+            "Terminal=false\n" +
+            "Categories=Game;Simulation;\n");
     }
 }

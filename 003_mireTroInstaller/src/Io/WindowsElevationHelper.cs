@@ -19,7 +19,7 @@ public static class WindowsElevationHelper
     /// </summary>
     public static bool LegacyRemovalLikelyRequiresElevation(LegacyDesktopClientInstallation? installation)
     {
-        if (installation == null || installation.Platform != LegacyDesktopPlatform.Windows)
+        if (installation == null || installation.Platform != LegacyDesktopClientPlatform.Windows)
         {
             return false;
         }
@@ -52,6 +52,38 @@ public static class WindowsElevationHelper
             // An IO error alone does not prove missing rights, so only roots under Program Files
             // count as needing elevation.
             return IsProtectedWindowsLocation(installation.InstallRoot);
+        }
+    }
+
+    /// <summary>
+    /// Starts this program again through the "runas" verb with its original arguments plus the
+    /// extra ones. False when it could not be started, including when the user declines the
+    /// elevation prompt.
+    /// </summary>
+    public static bool RelaunchCurrentProcessElevated(params string[] extraArguments)
+    {
+        var processPath = Environment.ProcessPath;
+        if (string.IsNullOrEmpty(processPath))
+        {
+            return false;
+        }
+
+        var arguments = Environment.GetCommandLineArgs().Skip(1)
+            .Concat(extraArguments.Where(a => !Environment.GetCommandLineArgs().Contains(a)));
+        try
+        {
+            using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+            {
+                FileName = processPath,
+                Arguments = string.Join(' ', arguments.Select(EscapeArgument)),
+                UseShellExecute = true,
+                Verb = "runas",
+            });
+            return process != null;
+        }
+        catch (System.ComponentModel.Win32Exception)
+        {
+            return false;
         }
     }
 

@@ -15,10 +15,17 @@ public partial class WizardStepControl : UserControl
     public static readonly StyledProperty<WizardStepState> StepStateProperty =
         AvaloniaProperty.Register<WizardStepControl, WizardStepState>(nameof(StepState), WizardStepState.Inactive);
 
-    /// <summary>
-    /// Getter only, so the state is set through SetValue, styles or bindings.
-    /// </summary>
-    public WizardStepState StepState => GetValue(StepStateProperty);
+    public string StepText
+    {
+        get => GetValue(StepTextProperty);
+        set => SetValue(StepTextProperty, value);
+    }
+
+    public WizardStepState StepState
+    {
+        get => GetValue(StepStateProperty);
+        set => SetValue(StepStateProperty, value);
+    }
 
     static WizardStepControl()
     {

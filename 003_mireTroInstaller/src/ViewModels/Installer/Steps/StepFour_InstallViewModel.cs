@@ -243,6 +243,10 @@ public partial class StepFour_InstallViewModel : ObservableObject, IStepViewMode
 
     private static void MakeExecutable(string filePath)
     {
+      if (OperatingSystem.IsWindows())
+        return;
+      File.SetUnixFileMode(filePath, File.GetUnixFileMode(filePath)
+        | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute);
     }
 
     /// <summary>

@@ -312,7 +312,7 @@ namespace mireTro.Installer.ViewModels.Installer.Steps
         {
             // First, count total files for progress calculation
             int total;
-            using (var countArchive = ArchiveFactory.OpenArchive(archivePath))
+            using (var countArchive = ArchiveFactory.Open(archivePath))
             {
                 total = countArchive.Entries.Count(e => !e.IsDirectory);
             }
@@ -323,13 +323,13 @@ namespace mireTro.Installer.ViewModels.Installer.Steps
             var destPrefix = fullDest + Path.DirectorySeparatorChar;
             int extracted = 0;
 
-            var readerOptions = new ReaderOptions().WithBufferSize(256 * 1024);
+            var readerOptions = new ReaderOptions { BufferSize = 256 * 1024 };
             var extractOptions = new ExtractionOptions { Overwrite = true, ExtractFullPath = true };
 
             // Extraction runs in two passes: this one streams entries forward, while the count
             // above needs a second open, because a forward-only reader cannot know the total up
             // front.
-            await using var reader = await ReaderFactory.OpenAsyncReader(archivePath, readerOptions, ct);
+            using var reader = ReaderFactory.Open(archivePath, readerOptions);
             while (await reader.MoveToNextEntryAsync(ct))
             {
                 if (reader.Entry.IsDirectory)

@@ -5,7 +5,7 @@ using mireTro.Installer.ViewModels.Installer.Steps;
 
 namespace mireTro.Installer.Views.Installer.Steps;
 
-public class StepFour_Install : UserControl
+public partial class StepFour_Install : UserControl
 {
     public StepFour_Install(StepFour_InstallViewModel viewModel)
     {
@@ -18,15 +18,4 @@ public class StepFour_Install : UserControl
 
     // This constructor is needed for XAML compilation
     public StepFour_Install() { }
-
-    /// <summary>
-    /// Initializes generated controls.
-    /// </summary>
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-    }
 }

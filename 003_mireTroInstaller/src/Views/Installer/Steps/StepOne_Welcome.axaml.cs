@@ -14,4 +14,8 @@ public partial class StepOne_Welcome : UserControl
         // Set after InitializeComponent; compiled bindings resolve against this view model.
         DataContext = viewModel;
     }
+
+    public StepOne_Welcome()
+    {
+    }
 }
