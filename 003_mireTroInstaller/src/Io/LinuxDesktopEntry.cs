@@ -14,8 +14,10 @@ public static class LinuxDesktopEntry
     /// </param>
     public static void CreateOrUpdate(string appImagePath)
     {
-        var applications = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "applications");
+        var dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        if (string.IsNullOrEmpty(dataHome))
+            dataHome = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
+        var applications = Path.Combine(dataHome, "applications");
         Directory.CreateDirectory(applications);
         File.WriteAllText(Path.Combine(applications, "mireTro.desktop"),
             "[Desktop Entry]\n" +
