@@ -26,7 +26,12 @@ public partial class StepSeven_Finish : UserControl
             path = Path.Combine(PathProvider.AppDataPath, "Application", "mireTro.exe");
         }
 
-        if (File.Exists(path))
+        if (File.Exists(path) && OperatingSystem.IsLinux())
+        {
+            // The Linux client is one executable file: it is run, not handed to a file opener.
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path) { UseShellExecute = false });
+        }
+        else if (File.Exists(path))
         {
             // Without a top-level window there is no launcher, so nothing starts.
             var launcher = TopLevel.GetTopLevel(this)?.Launcher;
