@@ -14,6 +14,7 @@ public interface IMiretroConfig
     ConnectInfo? RecentConnection { get; set; }
     bool KeepVisible { get; set; }
     bool AutomaticModeC { get; set; }
+    int XplanePort { get; set; }
     bool IsConfigRequired { get; }
 
     string? AudioBackend { get; set; }

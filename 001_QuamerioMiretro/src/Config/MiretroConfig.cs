@@ -23,6 +23,8 @@ public class MiretroConfig : IMiretroConfig
     public ConnectInfo? RecentConnection { get; set; }
     public bool KeepVisible { get; set; }
     public bool AutomaticModeC { get; set; } = true;
+    // The local UDP port the simulator plugin listens on.
+    public int XplanePort { get; set; } = 53100;
 
     public string? AudioBackend { get; set; }
     public string? CaptureDeviceId { get; set; }

@@ -4,7 +4,9 @@ using Jab;
 using Quamerio.Miretro.Config;
 using Quamerio.Miretro.Io;
 using Quamerio.Miretro.Logging;
+using Quamerio.Miretro.Networking.Aircraft;
 using Quamerio.Miretro.Networking.TypeCodes;
+using Quamerio.Miretro.Networking.XplaneAdapter;
 using Quamerio.Miretro.Sounds;
 using Quamerio.Miretro.Ui.MessagesArea;
 using Quamerio.Miretro.Updates;
@@ -21,6 +23,8 @@ namespace Quamerio.Miretro.Container
         IServiceProvider<IDownloader>,
         IServiceProvider<ISoundManager>,
         IServiceProvider<IMetarRepository>,
+        IServiceProvider<IXplaneAdapter>,
+        IServiceProvider<IUserAircraftManager>,
         IServiceProvider<ITypeCodesDatabase>,
         IServiceProvider<IAppConfigurationProvider>,
         IServiceProvider<IVersionChecker>,
@@ -32,6 +36,8 @@ namespace Quamerio.Miretro.Container
         private Downloader? _IDownloader;
         private SoundManager? _ISoundManager;
         private MetarRepository? _IMetarRepository;
+        private XplaneAdapter? _IXplaneAdapter;
+        private UserAircraftManager? _IUserAircraftManager;
         private TypeCodesDatabase? _ITypeCodesDatabase;
         private AppConfigurationProvider? _IAppConfigurationProvider;
         private VersionChecker? _IVersionChecker;
@@ -51,6 +57,12 @@ namespace Quamerio.Miretro.Container
 
         IMetarRepository IServiceProvider<IMetarRepository>.GetService() =>
             Singleton(ref _IMetarRepository, () => new MetarRepository(GetService<IAppConfigurationProvider>(), GetService<IDownloader>()));
+
+        IXplaneAdapter IServiceProvider<IXplaneAdapter>.GetService() =>
+            Singleton(ref _IXplaneAdapter, () => new XplaneAdapter(GetService<IMiretroConfig>()));
+
+        IUserAircraftManager IServiceProvider<IUserAircraftManager>.GetService() =>
+            Singleton(ref _IUserAircraftManager, () => new UserAircraftManager());
 
         ITypeCodesDatabase IServiceProvider<ITypeCodesDatabase>.GetService() =>
             Singleton(ref _ITypeCodesDatabase, () => new TypeCodesDatabase(GetService<IAppConfigurationProvider>(), GetService<IDownloader>()));

@@ -1,0 +1,8 @@
+namespace Quamerio.Miretro.Networking.XplaneAdapter.Dto;
+
+/// <summary>
+/// Client to simulator: presses IDENT.
+/// </summary>
+public class TransponderIdentDto
+{
+}
