@@ -79,7 +79,8 @@ public class SimulatorLinkTests : IDisposable
 
         _simulator.Dispose();
 
-        await WaitUntil(() => _events.OfType<SimConnectionStateChanged>().Any(e => !e.Connected));
+        // Silence is noticed at the first heartbeat after three seconds.
+        await WaitUntil(() => _events.OfType<SimConnectionStateChanged>().Any(e => !e.Connected), 10);
         Assert.False(_adapter.IsXplaneConnected);
         Assert.Null(_adapter.CurrentRadioStack);
     }
