@@ -23,6 +23,7 @@ using Quamerio.Miretro.PluginSdk;
 using Quamerio.Miretro.Ui;
 using Quamerio.Miretro.Ui.MessagesArea;
 using Quamerio.Miretro.Ui.Startup;
+using Quamerio.Miretro.Ui.Themes;
 using Quamerio.Miretro.Ui.Update;
 using Quamerio.Miretro.Updates;
 using Quamerio.Miretro.Ui.Views;
@@ -55,6 +56,7 @@ public class App : Application
         Dispatcher.UIThread.UnhandledException += UIThread_UnhandledException;
 
         AvaloniaXamlLoader.Load(this);
+        AppStyles.Register(this);
     }
 
     public override async void OnFrameworkInitializationCompleted()

@@ -1,6 +1,6 @@
 #pragma warning disable 1591
 
-namespace CompiledAvaloniaXaml
+namespace Quamerio.Miretro.Ui.Themes
 {
     public partial class XamlIlPopulate
     {

@@ -16,7 +16,7 @@ using Avalonia.Markup.Xaml.XamlIl.Runtime;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 
-namespace CompiledAvaloniaXaml
+namespace Quamerio.Miretro.Ui.Themes
 {
     [EditorBrowsable(EditorBrowsableState.Never)]
     public partial class gu
