@@ -390,7 +390,7 @@ namespace Quamerio.Miretro.Ui.Themes
                 TemplateBind(placeholder, TextBlock.TextProperty, ComboBox.PlaceholderTextProperty);
                 TemplateBind(placeholder, TextBlock.ForegroundProperty, ComboBox.PlaceholderForegroundProperty);
                 TemplateBind(placeholder, Layoutable.MarginProperty, TemplatedControl.PaddingProperty);
-                placeholder.Bind(Visual.IsVisibleProperty, new TemplateBinding(SelectingItemsControl.SelectedItemProperty) { Converter = ObjectConverters.IsNull });
+                placeholder.Bind(Visual.IsVisibleProperty, (IBinding)new TemplateBinding(SelectingItemsControl.SelectedItemProperty) { Converter = ObjectConverters.IsNull });
 
                 var selection = new ContentControl { Name = "SelectionDisplay" };
                 TemplateBind(selection, ContentControl.ContentProperty, ComboBox.SelectionBoxItemProperty);
@@ -430,9 +430,9 @@ namespace Quamerio.Miretro.Ui.Themes
                         Child = list
                     }
                 };
-                popup.Bind(Popup.IsOpenProperty, new TemplateBinding(ComboBox.IsDropDownOpenProperty) { Mode = BindingMode.TwoWay });
+                popup.Bind(Popup.IsOpenProperty, (IBinding)new TemplateBinding(ComboBox.IsDropDownOpenProperty) { Mode = BindingMode.TwoWay });
                 TemplateBind(popup, Layoutable.MaxHeightProperty, ComboBox.MaxDropDownHeightProperty);
-                popup.Bind(Layoutable.MinWidthProperty, new Binding("Bounds.Width") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
+                popup.Bind(Layoutable.MinWidthProperty, (IBinding)new Binding("Bounds.Width") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
 
                 var grid = new Grid
                 {
