@@ -177,7 +177,10 @@ public class App : Application
             {
                 // A failure here is fatal and returns before the aircraft types are loaded or the
                 // main window is created.
-                await _serviceProvider.GetService<IAppConfigurationProvider>().Initialize();
+                var appConfigurationProvider = _serviceProvider.GetService<IAppConfigurationProvider>();
+                if (args.TryGetValue("--config-url", out var configurationUrl) && configurationUrl.Length > 0)
+                    appConfigurationProvider.ConfigurationUrl = configurationUrl;
+                await appConfigurationProvider.Initialize();
             }
             catch (Exception e)
             {
@@ -285,7 +288,7 @@ public class App : Application
                 dialogResult = await overlay.ShowAsync(
                     result.ChannelInfo,
                     isMandatory: isMandatory,
-                    currentChannel: miretroConfig.ReleaseChannel,
+                    channel: miretroConfig.ReleaseChannel,
                     pluginHotReloadAvailable: xplaneAdapter.PluginReload?.IsSupported == true);
             }
             finally

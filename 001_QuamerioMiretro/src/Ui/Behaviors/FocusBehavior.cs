@@ -17,6 +17,10 @@ public static class FocusBehavior
             false
         );
 
+    public static bool GetFocusWhen(Control control) => control.GetValue(FocusWhenProperty);
+
+    public static void SetFocusWhen(Control control, bool value) => control.SetValue(FocusWhenProperty, value);
+
     static FocusBehavior()
     {
         // Registering once in the static constructor covers every Control that sets the property.

@@ -15,7 +15,6 @@ using Avalonia.Media.Immutable;
 using Avalonia.Metadata;
 using Avalonia.Styling;
 using Avalonia.Xaml.Interactivity;
-using mireTro.PluginSdk.Models;
 
 
 namespace Quamerio.Miretro.Ui.ControllerList {

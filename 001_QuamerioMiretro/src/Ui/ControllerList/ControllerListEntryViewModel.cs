@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Serilog;
 using Quamerio.Miretro.Events.EventBus;
-using Quamerio.Miretro.Networking.Infrastructure.QuamerioInfoFiles;
 using Quamerio.Miretro.Networking.XplaneAdapter.Types;
 using Quamerio.Miretro.Events;
 

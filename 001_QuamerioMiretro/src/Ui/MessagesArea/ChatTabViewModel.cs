@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Input;
 using Quamerio.Miretro.Events;
 using Quamerio.Miretro.Events.EventBus;
 using Quamerio.Miretro.Networking;
-using Quamerio.Miretro.Profiles;
 using Quamerio.Miretro.Ui.Controls;
 
 namespace Quamerio.Miretro.Ui.MessagesArea;
@@ -15,7 +14,7 @@ namespace Quamerio.Miretro.Ui.MessagesArea;
 /// Holds four event-bus subscriptions; Dispose must run when the tab closes, or the handlers keep
 /// this tab reachable and keep receiving events.
 /// </summary>
-public class ChatTabViewModel : BaseTabViewModel, IDisposable
+public partial class ChatTabViewModel : BaseTabViewModel, IDisposable
 {
     private readonly INetworkManager _networkManager;
     private IDisposable? _privateMessageSentSubscription;

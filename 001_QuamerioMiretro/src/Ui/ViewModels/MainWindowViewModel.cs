@@ -234,6 +234,11 @@ public partial class MainWindowViewModel : ObservableViewModelBase, IDisposable
         get { return IsNetworkConnected && !string.IsNullOrWhiteSpace(ConnectedCallsign); }
     }
 
+    /// <summary>
+    /// MODE C and IDENT act on the simulator's transponder, so they need the simulator link.
+    /// </summary>
+    public bool IsTransponderEnabled => IsSimConnected;
+
     internal ILauncher? Launcher { get; set; }
 
     [RelayCommand]
@@ -423,6 +428,7 @@ public partial class MainWindowViewModel : ObservableViewModelBase, IDisposable
     partial void OnIsSimConnectedChanged(bool value)
     {
         OnPropertyChanged(nameof(IsConnectButtonEnabled));
+        OnPropertyChanged(nameof(IsTransponderEnabled));
     }
 
     /// <summary>

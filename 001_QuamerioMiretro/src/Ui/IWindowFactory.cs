@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace Quamerio.Miretro.Ui;
+
+public interface IWindowFactory
+{
+    Window CreateSettingsWindow();
+}

@@ -1,0 +1,10 @@
+namespace Quamerio.Miretro.Ui.RadioPanel;
+
+/// <summary>
+/// Where a COM radio is heard.
+/// </summary>
+public enum AudioPlaybackDevice
+{
+    Speaker,
+    Headset
+}
