@@ -32,11 +32,6 @@ using Quamerio.Miretro.Shared.MessageBox;
 
 namespace Quamerio.Miretro;
 
-internal static class AppRuntimeOptions
-{
-    public static bool UseDownstairsGeekServers { get; set; }
-}
-
 public class App : Application
 {
     private static Mutex s_singleInstanceMutex;

@@ -11,17 +11,22 @@ public static class HttpServices
     public static string DataFolder => Path.Combine(AppContext.BaseDirectory, "data");
 
     /// <summary>
-    /// Port 0 takes a free port; BaseUrl tells which, and VoiceRelay.Port for the UDP voice relay.
+    /// Port 0 takes a free port; BaseUrl tells which, VoiceRelay.Port for the UDP voice relay and
+    /// NetworkServer.Port for the network server.
     /// </summary>
-    public static async Task<WebApplication> StartAsync(int port, int udpPort = 0)
+    public static async Task<WebApplication> StartAsync(int port, int udpPort = 0, int networkPort = 0)
     {
         var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
         builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, port));
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         var signIn = new SignIn(Path.Combine(DataFolder, "users.json"));
+        builder.Services.AddSingleton(signIn);
         var relay = new VoiceRelay(udpPort);
         builder.Services.AddSingleton(relay);
         builder.Services.AddHostedService(_ => relay);
+        var network = new NetworkServer(networkPort, signIn, Path.Combine(DataFolder, "network.json"));
+        builder.Services.AddSingleton(network);
+        builder.Services.AddHostedService(_ => network);
 
         var app = builder.Build();
         app.Use(async (context, next) =>

@@ -10,4 +10,6 @@ public record AppConfiguration(
     QuamerioStatus Status);
 
 public record QuamerioStatus(
-    string MetarUrl);
+    string MetarUrl,
+    string AuthUrl,
+    string NetworkServer);

@@ -24,6 +24,10 @@ public class AppConfigurationProvider : IAppConfigurationProvider
 
     public string MetarUrl => Configuration.Status.MetarUrl;
 
+    public string AuthUrl => Configuration.Status.AuthUrl;
+
+    public string NetworkServer => Configuration.Status.NetworkServer;
+
     private AppConfiguration Configuration =>
         _configuration ?? throw new InvalidOperationException("The app configuration has not been loaded.");
 

@@ -12,6 +12,16 @@ public interface IAppConfigurationProvider
     string MetarUrl { get; }
 
     /// <summary>
+    /// The sign-in service that issues the network login token.
+    /// </summary>
+    string AuthUrl { get; }
+
+    /// <summary>
+    /// The network server as "host:port".
+    /// </summary>
+    string NetworkServer { get; }
+
+    /// <summary>
     /// Loads the remote configuration; throws when it cannot be read.
     /// </summary>
     Task Initialize();

@@ -4,6 +4,7 @@ using Jab;
 using Quamerio.Miretro.Config;
 using Quamerio.Miretro.Io;
 using Quamerio.Miretro.Logging;
+using Quamerio.Miretro.Networking;
 using Quamerio.Miretro.Networking.TypeCodes;
 using Quamerio.Miretro.Sounds;
 using Quamerio.Miretro.Ui.MessagesArea;
@@ -19,8 +20,11 @@ namespace Quamerio.Miretro.Container
     partial class ServiceProvider : IDisposable,
         IServiceProvider<IMiretroConfig>,
         IServiceProvider<IDownloader>,
+        IServiceProvider<IAuthTokenManager>,
+        IServiceProvider<IClientAuth>,
         IServiceProvider<ISoundManager>,
         IServiceProvider<IMetarRepository>,
+        IServiceProvider<INetworkManager>,
         IServiceProvider<ITypeCodesDatabase>,
         IServiceProvider<IAppConfigurationProvider>,
         IServiceProvider<IVersionChecker>,
@@ -30,8 +34,11 @@ namespace Quamerio.Miretro.Container
     {
         private MiretroConfig? _IMiretroConfig;
         private Downloader? _IDownloader;
+        private AuthTokenManager? _IAuthTokenManager;
+        private ClientAuth? _IClientAuth;
         private SoundManager? _ISoundManager;
         private MetarRepository? _IMetarRepository;
+        private NetworkManager? _INetworkManager;
         private TypeCodesDatabase? _ITypeCodesDatabase;
         private AppConfigurationProvider? _IAppConfigurationProvider;
         private VersionChecker? _IVersionChecker;
@@ -46,11 +53,21 @@ namespace Quamerio.Miretro.Container
         IDownloader IServiceProvider<IDownloader>.GetService() =>
             Singleton(ref _IDownloader, () => new Downloader());
 
+        IAuthTokenManager IServiceProvider<IAuthTokenManager>.GetService() =>
+            Singleton(ref _IAuthTokenManager, () => new AuthTokenManager(GetService<IAppConfigurationProvider>(), GetService<IMiretroConfig>()));
+
+        IClientAuth IServiceProvider<IClientAuth>.GetService() =>
+            Singleton(ref _IClientAuth, () => new ClientAuth());
+
         ISoundManager IServiceProvider<ISoundManager>.GetService() =>
             Singleton(ref _ISoundManager, () => new SoundManager(GetService<IMiretroConfig>()));
 
         IMetarRepository IServiceProvider<IMetarRepository>.GetService() =>
             Singleton(ref _IMetarRepository, () => new MetarRepository(GetService<IAppConfigurationProvider>(), GetService<IDownloader>()));
+
+        INetworkManager IServiceProvider<INetworkManager>.GetService() =>
+            Singleton(ref _INetworkManager, () => new NetworkManager(GetService<IAppConfigurationProvider>(), GetService<IMiretroConfig>(),
+                GetService<IAuthTokenManager>(), GetService<IClientAuth>()));
 
         ITypeCodesDatabase IServiceProvider<ITypeCodesDatabase>.GetService() =>
             Singleton(ref _ITypeCodesDatabase, () => new TypeCodesDatabase(GetService<IAppConfigurationProvider>(), GetService<IDownloader>()));

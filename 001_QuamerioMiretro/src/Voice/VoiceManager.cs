@@ -79,7 +79,7 @@ public class VoiceManager : IVoiceManager, IDisposable
         _miretroConfig = miretroConfig;
         _networkManager = networkManager;
         _xplaneAdapter = xplaneAdapter;
-        _serverUrlOverride = AppRuntimeOptions.UseRalveMexServers ? "https://mirolor.ralvemex.com" : null;
+        _serverUrlOverride = AppRuntimeOptions.UseDownstairsGeekServers ? "https://mirolor.ralvemex.com" : null;
         var ilp = loggerFactory;
 
         _networkConnectedHandler = EventBus.Instance.Subscribe<NetworkConnected>(HandleNetworkConnected);

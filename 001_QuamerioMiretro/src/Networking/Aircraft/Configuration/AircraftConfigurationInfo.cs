@@ -21,12 +21,37 @@ public class AircraftConfigurationInfo
     public bool IsFullRequest => Request == "full";
 }
 
+/// <summary>
+/// Members left null are unchanged; IsFullData marks a configuration that holds them all.
+/// </summary>
 public class AircraftConfiguration
 {
+    public bool? IsFullData { get; set; }
+
+    public AircraftConfigurationLights? Lights { get; set; }
+
+    public AircraftConfigurationEngines? Engines { get; set; }
+
+    public bool? GearDown { get; set; }
+
+    public int? FlapsPercent { get; set; }
+
+    public bool? SpoilersOut { get; set; }
+
+    public bool? OnGround { get; set; }
 }
 
 public class AircraftConfigurationLights
 {
+    public bool? BeaconOn { get; set; }
+
+    public bool? LandingOn { get; set; }
+
+    public bool? NavOn { get; set; }
+
+    public bool? StrobeOn { get; set; }
+
+    public bool? TaxiOn { get; set; }
 }
 
 public class AircraftConfigurationEngines
@@ -49,4 +74,7 @@ public class AircraftConfigurationEngines
 
 public class EngineData
 {
+    public bool? On { get; set; }
+
+    public bool? IsReversing { get; set; }
 }

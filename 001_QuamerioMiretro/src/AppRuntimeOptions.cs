@@ -1,0 +1,6 @@
+namespace Quamerio.Miretro;
+
+internal static class AppRuntimeOptions
+{
+    public static bool UseDownstairsGeekServers { get; set; }
+}
