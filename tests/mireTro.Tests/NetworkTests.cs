@@ -1,3 +1,4 @@
+extern alias simulator;
 using System.Collections.Concurrent;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -7,11 +8,13 @@ using Quamerio.Miretro.Events;
 using Quamerio.Miretro.Events.EventBus;
 using Quamerio.Miretro.Io;
 using Quamerio.Miretro.Networking;
+using Quamerio.Miretro.Networking.Aircraft;
 using Quamerio.Miretro.Networking.XplaneAdapter;
 using Quamerio.Miretro.Ui.MessagesArea;
 using Quamerio.Miretro.Weather;
 using Quamerio.Network;
 using Servers;
+using SimulatorStandIn = simulator::Simulator.SimulatorStandIn;
 
 namespace mireTro.Tests;
 
@@ -53,6 +56,19 @@ public class NetworkTests : IAsyncLifetime
     {
         var config = new MiretroConfig { UserId = userId, PasswordDecrypted = password, Name = "Test Pilot" };
         return new NetworkManager(_provider, config, new AuthTokenManager(_provider, config), new ClientAuth());
+    }
+
+    /// <summary>
+    /// The simulator stand-in and the client's link to it, connected.
+    /// </summary>
+    private async Task<XplaneAdapter> Simulator()
+    {
+        var simulator = new SimulatorStandIn(0, TextWriter.Null);
+        var adapter = new XplaneAdapter(new MiretroConfig { XplanePort = simulator.Port });
+        _subscriptions.Add(adapter);
+        _subscriptions.Add(simulator);
+        await WaitUntil(() => adapter.IsXplaneConnected);
+        return adapter;
     }
 
     private void Record<T>() where T : notnull => _subscriptions.Add(EventBus.Instance.Subscribe<T>(e => _events.Enqueue(e)));
@@ -161,6 +177,18 @@ public class NetworkTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task ListedPilotBecomesAPlaneInTheSimulator()
+    {
+        var planes = new ConcurrentQueue<PlaneAdded>();
+        _subscriptions.Add(EventBus.Instance.Subscribe<PlaneAdded>(planes.Enqueue));
+        using var aircraft = new NetworkAircraftManager(await Simulator());
+
+        await ConnectAb12();
+        await WaitUntil(() => planes.Any(p => p.Callsign == "DLH4AB"));
+        Assert.Equal("A320", aircraft.GetAircraft("DLH4AB")!.TypeCode);
+    }
+
+    [Fact]
     public async Task ExpiredTokenIsRefused()
     {
         _servers.Services.GetRequiredService<SignIn>().TokenLifetime = TimeSpan.FromSeconds(-1);
@@ -188,9 +216,13 @@ public class NetworkTests : IAsyncLifetime
     [Fact]
     public async Task BadDotCommandsAnswerWithAnError()
     {
-        var processor = new DotCommandProcessor(_manager, new MetarRepository(_provider, new Downloader()), null!);
+        var processor = new DotCommandProcessor(_manager, new MetarRepository(_provider, new Downloader()), await Simulator());
         try
         {
+            var frequency = await Assert.ThrowsAsync<ApplicationException>(() => processor.Process(".com1 150.000", null));
+            Assert.Equal("Invalid frequency: 150.000 (118.000-136.975).", frequency.Message);
+            var squawk = await Assert.ThrowsAsync<ApplicationException>(() => processor.Process(".x 7800", null));
+            Assert.Equal("Invalid transponder code: 7800 (four digits 0-7).", squawk.Message);
             var unknown = await Assert.ThrowsAsync<ApplicationException>(() => processor.Process(".fly home", null));
             Assert.Equal("Unknown command: .fly", unknown.Message);
             var missing = await Assert.ThrowsAsync<ApplicationException>(() => processor.Process(".metar", null));

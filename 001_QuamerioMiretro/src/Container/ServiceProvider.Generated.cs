@@ -4,8 +4,11 @@ using Jab;
 using Quamerio.Miretro.Config;
 using Quamerio.Miretro.Io;
 using Quamerio.Miretro.Logging;
+using Quamerio.Miretro.CommandProcessing;
 using Quamerio.Miretro.Networking;
+using Quamerio.Miretro.Networking.Aircraft;
 using Quamerio.Miretro.Networking.TypeCodes;
+using Quamerio.Miretro.Networking.XplaneAdapter;
 using Quamerio.Miretro.Sounds;
 using Quamerio.Miretro.Ui.MessagesArea;
 using Quamerio.Miretro.Updates;
@@ -24,7 +27,12 @@ namespace Quamerio.Miretro.Container
         IServiceProvider<IClientAuth>,
         IServiceProvider<ISoundManager>,
         IServiceProvider<IMetarRepository>,
+        IServiceProvider<IXplaneAdapter>,
         IServiceProvider<INetworkManager>,
+        IServiceProvider<IUserAircraftManager>,
+        IServiceProvider<INetworkAircraftManager>,
+        IServiceProvider<ICtafHandler>,
+        IServiceProvider<IDotCommandProcessor>,
         IServiceProvider<ITypeCodesDatabase>,
         IServiceProvider<IAppConfigurationProvider>,
         IServiceProvider<IVersionChecker>,
@@ -38,7 +46,12 @@ namespace Quamerio.Miretro.Container
         private ClientAuth? _IClientAuth;
         private SoundManager? _ISoundManager;
         private MetarRepository? _IMetarRepository;
+        private XplaneAdapter? _IXplaneAdapter;
         private NetworkManager? _INetworkManager;
+        private UserAircraftManager? _IUserAircraftManager;
+        private NetworkAircraftManager? _INetworkAircraftManager;
+        private CtafHandler? _ICtafHandler;
+        private DotCommandProcessor? _IDotCommandProcessor;
         private TypeCodesDatabase? _ITypeCodesDatabase;
         private AppConfigurationProvider? _IAppConfigurationProvider;
         private VersionChecker? _IVersionChecker;
@@ -65,9 +78,24 @@ namespace Quamerio.Miretro.Container
         IMetarRepository IServiceProvider<IMetarRepository>.GetService() =>
             Singleton(ref _IMetarRepository, () => new MetarRepository(GetService<IAppConfigurationProvider>(), GetService<IDownloader>()));
 
+        IXplaneAdapter IServiceProvider<IXplaneAdapter>.GetService() =>
+            Singleton(ref _IXplaneAdapter, () => new XplaneAdapter(GetService<IMiretroConfig>()));
+
         INetworkManager IServiceProvider<INetworkManager>.GetService() =>
             Singleton(ref _INetworkManager, () => new NetworkManager(GetService<IAppConfigurationProvider>(), GetService<IMiretroConfig>(),
                 GetService<IAuthTokenManager>(), GetService<IClientAuth>()));
+
+        IUserAircraftManager IServiceProvider<IUserAircraftManager>.GetService() =>
+            Singleton(ref _IUserAircraftManager, () => new UserAircraftManager());
+
+        INetworkAircraftManager IServiceProvider<INetworkAircraftManager>.GetService() =>
+            Singleton(ref _INetworkAircraftManager, () => new NetworkAircraftManager(GetService<IXplaneAdapter>()));
+
+        ICtafHandler IServiceProvider<ICtafHandler>.GetService() =>
+            Singleton(ref _ICtafHandler, () => new CtafHandler());
+
+        IDotCommandProcessor IServiceProvider<IDotCommandProcessor>.GetService() =>
+            Singleton(ref _IDotCommandProcessor, () => new DotCommandProcessor(GetService<INetworkManager>(), GetService<IMetarRepository>(), GetService<IXplaneAdapter>()));
 
         ITypeCodesDatabase IServiceProvider<ITypeCodesDatabase>.GetService() =>
             Singleton(ref _ITypeCodesDatabase, () => new TypeCodesDatabase(GetService<IAppConfigurationProvider>(), GetService<IDownloader>()));
