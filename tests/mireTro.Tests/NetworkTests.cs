@@ -73,15 +73,7 @@ public class NetworkTests : IAsyncLifetime
 
     private void Record<T>() where T : notnull => _subscriptions.Add(EventBus.Instance.Subscribe<T>(e => _events.Enqueue(e)));
 
-    private static async Task WaitUntil(Func<bool> condition)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(5);
-        while (!condition())
-        {
-            Assert.True(DateTime.UtcNow < deadline, "timed out");
-            await Task.Delay(20);
-        }
-    }
+    private static Task WaitUntil(Func<bool> condition) => SimulatorLinkTests.WaitUntil(condition);
 
     private async Task ConnectAb12()
     {

@@ -38,7 +38,7 @@ public class SimulatorLinkTests : IDisposable
         _subscriptions.ForEach(s => s.Dispose());
     }
 
-    private static async Task WaitUntil(Func<bool> condition, int seconds = 5)
+    internal static async Task WaitUntil(Func<bool> condition, int seconds = 5)
     {
         var deadline = DateTime.UtcNow.AddSeconds(seconds);
         while (!condition())
