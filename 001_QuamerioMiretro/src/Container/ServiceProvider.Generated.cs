@@ -1,10 +1,10 @@
 using System.CodeDom.Compiler;
 using System.Diagnostics;
 using Jab;
+using Quamerio.Miretro.CommandProcessing;
 using Quamerio.Miretro.Config;
 using Quamerio.Miretro.Io;
 using Quamerio.Miretro.Logging;
-using Quamerio.Miretro.CommandProcessing;
 using Quamerio.Miretro.Networking;
 using Quamerio.Miretro.Networking.Aircraft;
 using Quamerio.Miretro.Networking.TypeCodes;
