@@ -1,9 +1,11 @@
 using System.CodeDom.Compiler;
 using System.Diagnostics;
 using Jab;
+using Quamerio.Miretro.CommandProcessing;
 using Quamerio.Miretro.Config;
 using Quamerio.Miretro.Io;
 using Quamerio.Miretro.Logging;
+using Quamerio.Miretro.Networking;
 using Quamerio.Miretro.Networking.Aircraft;
 using Quamerio.Miretro.Networking.TypeCodes;
 using Quamerio.Miretro.Networking.XplaneAdapter;
@@ -21,10 +23,16 @@ namespace Quamerio.Miretro.Container
     partial class ServiceProvider : IDisposable,
         IServiceProvider<IMiretroConfig>,
         IServiceProvider<IDownloader>,
+        IServiceProvider<IAuthTokenManager>,
+        IServiceProvider<IClientAuth>,
         IServiceProvider<ISoundManager>,
         IServiceProvider<IMetarRepository>,
         IServiceProvider<IXplaneAdapter>,
+        IServiceProvider<INetworkManager>,
         IServiceProvider<IUserAircraftManager>,
+        IServiceProvider<INetworkAircraftManager>,
+        IServiceProvider<ICtafHandler>,
+        IServiceProvider<IDotCommandProcessor>,
         IServiceProvider<ITypeCodesDatabase>,
         IServiceProvider<IAppConfigurationProvider>,
         IServiceProvider<IVersionChecker>,
@@ -34,10 +42,16 @@ namespace Quamerio.Miretro.Container
     {
         private MiretroConfig? _IMiretroConfig;
         private Downloader? _IDownloader;
+        private AuthTokenManager? _IAuthTokenManager;
+        private ClientAuth? _IClientAuth;
         private SoundManager? _ISoundManager;
         private MetarRepository? _IMetarRepository;
         private XplaneAdapter? _IXplaneAdapter;
+        private NetworkManager? _INetworkManager;
         private UserAircraftManager? _IUserAircraftManager;
+        private NetworkAircraftManager? _INetworkAircraftManager;
+        private CtafHandler? _ICtafHandler;
+        private DotCommandProcessor? _IDotCommandProcessor;
         private TypeCodesDatabase? _ITypeCodesDatabase;
         private AppConfigurationProvider? _IAppConfigurationProvider;
         private VersionChecker? _IVersionChecker;
@@ -52,6 +66,12 @@ namespace Quamerio.Miretro.Container
         IDownloader IServiceProvider<IDownloader>.GetService() =>
             Singleton(ref _IDownloader, () => new Downloader());
 
+        IAuthTokenManager IServiceProvider<IAuthTokenManager>.GetService() =>
+            Singleton(ref _IAuthTokenManager, () => new AuthTokenManager(GetService<IAppConfigurationProvider>(), GetService<IMiretroConfig>()));
+
+        IClientAuth IServiceProvider<IClientAuth>.GetService() =>
+            Singleton(ref _IClientAuth, () => new ClientAuth());
+
         ISoundManager IServiceProvider<ISoundManager>.GetService() =>
             Singleton(ref _ISoundManager, () => new SoundManager(GetService<IMiretroConfig>()));
 
@@ -61,8 +81,21 @@ namespace Quamerio.Miretro.Container
         IXplaneAdapter IServiceProvider<IXplaneAdapter>.GetService() =>
             Singleton(ref _IXplaneAdapter, () => new XplaneAdapter(GetService<IMiretroConfig>()));
 
+        INetworkManager IServiceProvider<INetworkManager>.GetService() =>
+            Singleton(ref _INetworkManager, () => new NetworkManager(GetService<IAppConfigurationProvider>(), GetService<IMiretroConfig>(),
+                GetService<IAuthTokenManager>(), GetService<IClientAuth>()));
+
         IUserAircraftManager IServiceProvider<IUserAircraftManager>.GetService() =>
             Singleton(ref _IUserAircraftManager, () => new UserAircraftManager());
+
+        INetworkAircraftManager IServiceProvider<INetworkAircraftManager>.GetService() =>
+            Singleton(ref _INetworkAircraftManager, () => new NetworkAircraftManager(GetService<IXplaneAdapter>()));
+
+        ICtafHandler IServiceProvider<ICtafHandler>.GetService() =>
+            Singleton(ref _ICtafHandler, () => new CtafHandler());
+
+        IDotCommandProcessor IServiceProvider<IDotCommandProcessor>.GetService() =>
+            Singleton(ref _IDotCommandProcessor, () => new DotCommandProcessor(GetService<INetworkManager>(), GetService<IMetarRepository>(), GetService<IXplaneAdapter>()));
 
         ITypeCodesDatabase IServiceProvider<ITypeCodesDatabase>.GetService() =>
             Singleton(ref _ITypeCodesDatabase, () => new TypeCodesDatabase(GetService<IAppConfigurationProvider>(), GetService<IDownloader>()));
