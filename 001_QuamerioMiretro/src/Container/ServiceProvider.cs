@@ -14,6 +14,7 @@ using Quamerio.Miretro.Networking.TypeCodes;
 using Quamerio.Miretro.Networking.XplaneAdapter;
 using Quamerio.Miretro.Ui;
 using Quamerio.Miretro.Ui.Connect;
+using Quamerio.Miretro.Ui.Factories;
 using Quamerio.Miretro.Ui.ControllerList;
 using Quamerio.Miretro.Ui.MessagesArea;
 using Quamerio.Miretro.Ui.RadioPanel;

@@ -94,7 +94,7 @@ public class VoiceManager : IVoiceManager, IDisposable
         var version = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyInformationalVersionAttribute>();
         var appIdentifyingString = $"{productName} {version?.InformationalVersion}";
 
-        var mirolorClient = new MirolorClient(appIdentifyingString, ClientType.PilotClient, _serverUrlOverride ?? "https://voice1.quamerio.net", ilp);
+        var mirolorClient = new MirolorClient(appIdentifyingString, ClientType.Pilot, _serverUrlOverride ?? "https://voice1.quamerio.net", ilp);
 
         _mirolorClient = mirolorClient;
         _mirolorClient.BackendsChanged += OnBackendsChanged;
@@ -546,11 +546,11 @@ public class VoiceManager : IVoiceManager, IDisposable
         // Error types not listed map to an empty string and show no notification.
         var errorString = e.Error switch
         {
-            ApiSessionErrorType.JwtExpiryInPast => "Voice server auth token expiry time is in the past. Please make sure your system clock is synchronized.",
-            ApiSessionErrorType.PasswordInvalid or
-                ApiSessionErrorType.UserIdInvalid or
-                ApiSessionErrorType.UserSuspended => "Error connecting to voice server. Please check your QUAMERIO credentials and try again.",
-            ApiSessionErrorType.InitiateConnectFailed => "Error initiating voice server connection.",
+            ApiSessionErrorType.AuthTokenExpiryTimeInPast => "Voice server auth token expiry time is in the past. Please make sure your system clock is synchronized.",
+            ApiSessionErrorType.BadPassword or
+                ApiSessionErrorType.RejectedCredentials or
+                ApiSessionErrorType.InvalidAuthToken => "Error connecting to voice server. Please check your QUAMERIO credentials and try again.",
+            ApiSessionErrorType.ConnectionError => "Error initiating voice server connection.",
             _ => ""
         };
         if (!string.IsNullOrEmpty(errorString))
@@ -896,7 +896,7 @@ public class VoiceManager : IVoiceManager, IDisposable
         ConnectVoice();
     }
 
-    private void HandleNetworkDisconnected(NetworkDisconnected _)
+    private void HandleNetworkDisconnected(NetworkDisconnected e)
     {
         if (_radioStack != null)
         {
@@ -989,13 +989,13 @@ public class VoiceManager : IVoiceManager, IDisposable
             // The com's channel is kept apart only when split channels are on. Otherwise it plays
             // on both channels of its device.
             var channel = splitAudioChannels
-                ? (comNumber == 1 ? PlaybackChannel.CH1 : PlaybackChannel.CH2)
+                ? (comNumber == 1 ? PlaybackChannel.Left : PlaybackChannel.Right)
                 : PlaybackChannel.Both;
-            return (PlaybackDeviceRoute.Speakers, channel);
+            return (PlaybackDeviceRoute.Speaker, channel);
         }
 
         var headsetChannel = splitAudioChannels
-            ? (comNumber == 1 ? PlaybackChannel.CH1 : PlaybackChannel.CH2)
+            ? (comNumber == 1 ? PlaybackChannel.Left : PlaybackChannel.Right)
             : PlaybackChannel.Both;
         return (PlaybackDeviceRoute.Headset, headsetChannel);
     }
@@ -1036,7 +1036,7 @@ public class VoiceManager : IVoiceManager, IDisposable
         _mirolorClient.AddFrequency(
             config.RadioId,
             config.Frequency, 
-            PlaybackDeviceRoute.Speakers, 
+            PlaybackDeviceRoute.Speaker, 
             PlaybackChannel.Both,
             index);
 

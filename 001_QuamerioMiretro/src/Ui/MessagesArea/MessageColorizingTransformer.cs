@@ -21,7 +21,7 @@ namespace Quamerio.Miretro.Ui.MessagesArea
             var lineNumber = line.LineNumber;
             // LineMetadata is a list of structs or value tuples: a line with no entry yields the
             // default MessageType rather than null.
-            var messageType = _viewModel.LineMetadata.FirstOrDefault(m => m.LineNumber == lineNumber).MessageType;
+            var messageType = _viewModel.LineMetadata.FirstOrDefault(m => m.LineNumber == lineNumber).Type;
 
             var foreground = GetBrush(messageType);
 

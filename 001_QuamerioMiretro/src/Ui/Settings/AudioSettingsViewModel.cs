@@ -9,7 +9,6 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Quamerio.Miretro.Config;
-using Quamerio.Miretro.Enums;
 using Quamerio.Miretro.Voice;
 
 namespace Quamerio.Miretro.Ui.Settings

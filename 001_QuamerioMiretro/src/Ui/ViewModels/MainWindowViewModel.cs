@@ -119,9 +119,9 @@ public partial class MainWindowViewModel : ObservableViewModelBase, IDisposable
 
         // When there is no classic desktop lifetime, window changes are not watched. The overlay
         // then only follows the overlays' own visibility.
-        if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
+        if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime { Windows: INotifyCollectionChanged windows })
         {
-            lifetime.Windows.CollectionChanged += OnWindowCollectionChanged;
+            windows.CollectionChanged += OnWindowCollectionChanged;
         }
 
         // ShowOverlay must be recomputed whenever any of the three overlays changes visibility.
@@ -437,9 +437,9 @@ public partial class MainWindowViewModel : ObservableViewModelBase, IDisposable
     /// </summary>
     public void Dispose()
     {
-        if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
+        if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime { Windows: INotifyCollectionChanged windows })
         {
-            lifetime.Windows.CollectionChanged -= OnWindowCollectionChanged;
+            windows.CollectionChanged -= OnWindowCollectionChanged;
         }
         MessageBoxOverlay.Dispose();
         _simDataSubscription?.Dispose();

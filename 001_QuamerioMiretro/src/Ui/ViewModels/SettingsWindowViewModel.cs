@@ -199,9 +199,9 @@ public partial class SettingsWindowViewModel : ObservableObject, IDisposable
         _miretroConfig.KeepVisible = _miscSettings.KeepVisible;
         _miretroConfig.ReleaseChannel = _miscSettings.ReleaseChannel;
         _miretroConfig.MessagesFontFamily = _fontsSettings.MessagesFontFamily?.FontFamily?.Name;
-        _miretroConfig.MessagesFontSize = _fontsSettings.MessagesFontSize;
+        _miretroConfig.MessagesFontSize = (double)_fontsSettings.MessagesFontSize;
         _miretroConfig.ControllerListFontFamily = _fontsSettings.ControllerListFontFamily?.FontFamily?.Name;
-        _miretroConfig.ControllerListFontSize = _fontsSettings.ControllerListFontSize;
+        _miretroConfig.ControllerListFontSize = (double)_fontsSettings.ControllerListFontSize;
         _miretroConfig.ServerMessageColor = _fontsSettings.GetMessageColor(MessageColorRole.Server);
         _miretroConfig.IncomingPrivateMessageColor = _fontsSettings.GetMessageColor(MessageColorRole.IncomingPrivate);
         _miretroConfig.OutgoingPrivateMessageColor = _fontsSettings.GetMessageColor(MessageColorRole.OutgoingPrivate);
