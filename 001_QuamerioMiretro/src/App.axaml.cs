@@ -17,6 +17,7 @@ using Quamerio.Miretro.Events;
 using Quamerio.Miretro.Events.EventBus;
 using Quamerio.Miretro.Io;
 using Quamerio.Miretro.Logging;
+using Quamerio.Miretro.Networking;
 using Quamerio.Miretro.Networking.TypeCodes;
 using Quamerio.Miretro.Networking.XplaneAdapter;
 using Quamerio.Miretro.PluginSdk;
@@ -193,10 +194,11 @@ public class App : Application
             if (plusIdx >= 0) cleaned = cleaned.Substring(0, plusIdx);
             EventBus.Instance.Notify($"mireTro {cleaned}", MessageType.Info, false);
 
-            // These are resolved only for their side effects, so voice and the plugin broker exist
-            // before the main window opens and plugins load.
+            // These are resolved only for their side effects, so voice, the plugin broker and the
+            // CTAF handler exist before the main window opens and plugins load.
             _serviceProvider.GetService<IVoiceManager>();
             _serviceProvider.GetService<PluginBroker>();
+            _serviceProvider.GetService<ICtafHandler>();
 
             desktop.MainWindow = _serviceProvider.GetService<MainWindow>();
             desktop.MainWindow.Show();
