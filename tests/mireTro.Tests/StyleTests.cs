@@ -6,29 +6,21 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Media;
 using Avalonia.Platform;
 using Avalonia.Styling;
-using Avalonia.Themes.Fluent;
 using Avalonia.VisualTree;
-using Quamerio.Miretro.Ui.Themes;
 
-[assembly: AvaloniaTestApplication(typeof(mireTro.Tests.StyleTestApp))]
+[assembly: AvaloniaTestApplication(typeof(mireTro.Tests.TestApp))]
 
 namespace mireTro.Tests;
 
 /// <summary>
-/// The client's application as App.Initialize sets it up: the Fluent theme, then the compiled
-/// themes and styles (App.axaml and App itself join the build with the views).
+/// The client's own application on the headless platform: App.Initialize loads App.axaml and adds
+/// the compiled themes and styles; without a desktop lifetime its start-up stops there.
 /// </summary>
-public class StyleTestApp : Application
+public static class TestApp
 {
-    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<StyleTestApp>()
+    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<Quamerio.Miretro.App>()
         .UseSkia()
         .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
-
-    public override void Initialize()
-    {
-        Styles.Add(new FluentTheme());
-        AppStyles.Register(this);
-    }
 }
 
 public class StyleTests
