@@ -192,7 +192,6 @@ public class App : Application
             var cleaned = appVersion ?? string.Empty;
             var plusIdx = cleaned.IndexOf('+');
             if (plusIdx >= 0) cleaned = cleaned.Substring(0, plusIdx);
-            EventBus.Instance.Notify($"mireTro {cleaned}", MessageType.Info, false);
 
             // These are resolved only for their side effects, so voice, the plugin broker and the
             // CTAF handler exist before the main window opens and plugins load.
@@ -201,6 +200,8 @@ public class App : Application
             _serviceProvider.GetService<ICtafHandler>();
 
             desktop.MainWindow = _serviceProvider.GetService<MainWindow>();
+            // Posted once the main window's Messages tab, which shows it, exists.
+            EventBus.Instance.Notify($"mireTro {cleaned}", MessageType.Info, false);
             desktop.MainWindow.Show();
             desktop.MainWindow.Activate();
 
