@@ -50,6 +50,9 @@ public class App : Application
                 var removeLegacyOverride = ParseBooleanArgument(parsedArguments, "--remove-legacy");
                 parsedArguments.TryGetValue("--app-path", out var appArgument);
                 parsedArguments.TryGetValue("--plugin-endpoint", out var pluginEndpoint);
+                // Points the CSL step's sign-in and model-set requests at another host (README).
+                if (parsedArguments.TryGetValue("--services-url", out var servicesUrl))
+                    ViewModels.Installer.Steps.StepSix_CslViewModel.ServicesUrl = servicesUrl;
 
                 // Resolved before the single-instance check, so a path failure surfaces before a
                 // second copy exits.
@@ -197,8 +200,9 @@ public class App : Application
     }
 
     /// <summary>
-    /// Update takes the path from --app-path and uninstall from this executable's own location;
-    /// anything else uses the default.
+    /// Update takes the path from --app-path and uninstall from this executable's own location,
+    /// or from --app-path where no uninstaller copy sits in the folder (Linux); anything else
+    /// uses the default.
     /// </summary>
     private static string ResolveAppDataPath(string[] args, string? appPath)
     {
@@ -209,7 +213,8 @@ public class App : Application
 
         if (args.Contains("--uninstall"))
         {
-            return PathProvider.ResolveWindowsAppDataPath(Environment.ProcessPath);
+            return PathProvider.ResolveWindowsAppDataPath(
+                string.IsNullOrWhiteSpace(appPath) ? Environment.ProcessPath : appPath);
         }
 
         return PathProvider.GetDefaultAppDataPath();

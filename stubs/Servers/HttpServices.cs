@@ -35,6 +35,8 @@ public static class HttpServices
         MetarRoutes.Map(app);
         signIn.Map(app);
         VoiceApi.Map(app, signIn, relay, Path.Combine(DataFolder, "stations.json"));
+        UpdateRoutes.Map(app);
+        ModelSetRoutes.Map(app, signIn);
 
         await app.StartAsync();
         return app;

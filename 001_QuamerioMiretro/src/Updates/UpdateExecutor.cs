@@ -44,7 +44,8 @@ public class UpdateExecutor : IUpdateExecutor
         var channel = _miretroConfig.ReleaseChannel == UpdateChannel.Beta ? "beta" : "stable";
         var manifestUrl = _appConfigurationProvider.ConfigurationUrl;
         // ProcessPath can be null; the empty fallback makes the --app-path argument be left out.
-        var appPath = Environment.ProcessPath ?? string.Empty;
+        // A running AppImage's own path is in APPIMAGE (ProcessPath is inside its mount).
+        var appPath = Environment.GetEnvironmentVariable("APPIMAGE") ?? Environment.ProcessPath ?? string.Empty;
         var launchArgs = $"--update --channel {channel}";
         // Paths are quoted so spaces in the install folder survive argument splitting.
         if (!string.IsNullOrWhiteSpace(appPath)) launchArgs += $" --app-path \"{appPath}\"";
@@ -88,8 +89,11 @@ public class UpdateExecutor : IUpdateExecutor
 
     internal static InstallerAsset GetPlatformAsset(ChannelVersionInfo channelInfo)
     {
-        // Only the Windows asset is ever chosen; a null entry throws before any download starts.
-        return channelInfo.Installer.Windows
+        // The asset for the running platform; a null entry throws before any download starts.
+        var asset = OperatingSystem.IsWindows() ? channelInfo.Installer.Windows
+            : OperatingSystem.IsMacOS() ? channelInfo.Installer.Macos
+            : channelInfo.Installer.Linux;
+        return asset
             ?? throw new ApplicationException("No installer asset available for the current platform.");
     }
 
@@ -139,6 +143,9 @@ public class UpdateExecutor : IUpdateExecutor
         // Verification must stay between download and launch; moving it would start an unchecked
         // executable.
         VerifyChecksum(setupWizardPath, asset.Checksum);
+        // Outside Windows the downloaded file runs only once it is marked executable.
+        if (!OperatingSystem.IsWindows())
+            File.SetUnixFileMode(setupWizardPath, File.GetUnixFileMode(setupWizardPath) | UnixFileMode.UserExecute);
 
         Log.Information("Launching SetupWizard: {Path} {Args}", setupWizardPath, launchArgs);
         // UseShellExecute lets the OS start the installer as a separate process; this method does

@@ -14,12 +14,8 @@ public static class LinuxDesktopEntry
     /// </param>
     public static void CreateOrUpdate(string appImagePath)
     {
-        var dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-        if (string.IsNullOrEmpty(dataHome))
-            dataHome = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
-        var applications = Path.Combine(dataHome, "applications");
-        Directory.CreateDirectory(applications);
-        File.WriteAllText(Path.Combine(applications, "mireTro.desktop"),
+        Directory.CreateDirectory(Path.GetDirectoryName(EntryPath)!);
+        File.WriteAllText(EntryPath,
             "[Desktop Entry]\n" +
             "Type=Application\n" +
             "Name=mireTro\n" +
@@ -27,5 +23,21 @@ public static class LinuxDesktopEntry
             $"Exec=\"{appImagePath}\"\n" +
             "Terminal=false\n" +
             "Categories=Game;Simulation;\n");
+    }
+
+    /// <summary>
+    ///     Removes the entry, if there is one (uninstall).
+    /// </summary>
+    public static void Remove() => File.Delete(EntryPath);
+
+    private static string EntryPath
+    {
+        get
+        {
+            var dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            if (string.IsNullOrEmpty(dataHome))
+                dataHome = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
+            return Path.Combine(dataHome, "applications", "mireTro.desktop");
+        }
     }
 }

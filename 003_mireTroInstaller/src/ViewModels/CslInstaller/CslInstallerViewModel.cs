@@ -219,7 +219,7 @@ namespace mireTro.Installer.ViewModels.CslInstaller
             // Order matters: CanContinue and OnStepViewModelPropertyChanged treat index 2 as the
             // CSL install step, and the last entry is the Finish step that enables Quit.
             _steps = [
-                new StepOne_LocateXplane(new StepTwo_LocateXplaneViewModel(stateService, MessageBoxOverlay)),
+                new StepOne_LocateXplane(new ViewModels.Updater.Steps.StepTwo_LocateXplaneViewModel(stateService, MessageBoxOverlay)),
                 new StepTwo_Credentials(new CslCredentialsViewModel(stateService, MessageBoxOverlay)),
                 new StepThree_CslInstall(new StepSix_CslViewModel(stateService, MessageBoxOverlay)),
                 new StepFour_Finish()

@@ -55,6 +55,15 @@ namespace mireTro.Installer.ViewModels.Installer.Steps
         [ObservableProperty]
         private string progressText;
 
+        /// <summary>
+        /// Set from --services-url: the sign-in and model-set requests go to this scheme and host
+        /// instead, keeping their paths. Unset, the addresses below are used as written.
+        /// </summary>
+        public static string? ServicesUrl { get; set; }
+
+        private static string At(string url)
+            => string.IsNullOrWhiteSpace(ServicesUrl) ? url : ServicesUrl.TrimEnd('/') + new Uri(url).PathAndQuery;
+
         public StepSix_CslViewModel(WizardStateService stateService, MessageBoxOverlayViewModel messageBoxOverlay)
         {
             progressText = "";
@@ -193,7 +202,8 @@ namespace mireTro.Installer.ViewModels.Installer.Steps
             {
                 Log.Error(ex, "CSL package download failed");
                 Progress = 0;
-                ProgressText = "";
+                // Shown in the step's status line, so a refused password or download is seen.
+                ProgressText = ex.Message;
                 IsDownloading = false;
             }
             finally
@@ -225,7 +235,7 @@ namespace mireTro.Installer.ViewModels.Installer.Steps
             var json = JsonSerializer.Serialize(request, SourceGenerationContext.NewDefault.FsdAuthRequest);
             using var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-            var response = await _apiClient.PostAsync("https://auth.quamerio.net/api/fsd-jwt", content, ct);
+            var response = await _apiClient.PostAsync(At("https://auth.quamerio.net/api/fsd-jwt"), content, ct);
 
             var responseBody = await response.Content.ReadAsStringAsync(ct);
             var authResult = JsonSerializer.Deserialize(responseBody, SourceGenerationContext.NewDefault.FsdAuthResponse);
@@ -249,7 +259,7 @@ namespace mireTro.Installer.ViewModels.Installer.Steps
             var json = JsonSerializer.Serialize(request, SourceGenerationContext.NewDefault.ModelSetRequest);
             using var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-            var response = await _apiClient.PostAsync("https://downloads.example/api/v3/DownloadModelSet", content, ct);
+            var response = await _apiClient.PostAsync(At("https://downloads.example/api/v3/DownloadModelSet"), content, ct);
 
             var responseBody = await response.Content.ReadAsStringAsync(ct);
             var result = JsonSerializer.Deserialize(responseBody, SourceGenerationContext.NewDefault.ModelSetResponse);

@@ -14,7 +14,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using mireTro.Installer.Io;
 using mireTro.Installer.ViewModels.Updater;
-using mireTro.Installer.ViewModels.Wizard.Steps;
+using mireTro.PluginReload.Net;
 using Quamerio.Miretro.Shared.MessageBox;
 
 namespace mireTro.Installer.ViewModels.Updater.Steps;
@@ -86,7 +86,7 @@ public partial class StepThree_UpdateViewModel : ObservableObject, IStepViewMode
           Progress = 0;
         },
         _appPath,
-        hotReloadAvailable: endpoint is not null);
+        ignoreXplane: endpoint is not null);
 
       // Stays null when no endpoint was given or the probe fails. The plugin is then only replaced
       // on disk and never reloaded.
@@ -99,7 +99,7 @@ public partial class StepThree_UpdateViewModel : ObservableObject, IStepViewMode
           endpoint,
           _stateService.XplaneInstances.ToList());
 
-        // The first wait ran with hotReloadAvailable set to true, which may have left X-Plane
+        // The first wait ran with ignoreXplane set to true, which may have left X-Plane
         // open. Once the probe fails, the plugin can no longer be swapped in place, so the
         // installer waits again without that allowance.
         if (hotReloadTarget is null)
@@ -113,7 +113,7 @@ public partial class StepThree_UpdateViewModel : ObservableObject, IStepViewMode
               Progress = 0;
             },
             _appPath,
-            hotReloadAvailable: false);
+            ignoreXplane: false);
         }
       }
 
@@ -175,7 +175,8 @@ public partial class StepThree_UpdateViewModel : ObservableObject, IStepViewMode
 
         if (OperatingSystem.IsLinux())
         {
-          var clientPath = Path.Combine(installDir, "mireTro");
+          // The name the install wizard gave the client, so the installed client is replaced.
+          var clientPath = Path.Combine(installDir, AppImageLaunchConfigWriter.ClientFileName);
           // The random suffix keeps a leftover file from an earlier failed run from colliding with
           // this one. Keeping it in the same directory lets the move below replace the file in one
           // step.
@@ -336,8 +337,9 @@ public partial class StepThree_UpdateViewModel : ObservableObject, IStepViewMode
         });
       }
 
-      // Register an "Add or Remove Programs" entry.
-      await WindowsUninstallerRegistration.RegisterAsync();
+      // Register an "Add or Remove Programs" entry (Windows only; Linux has its desktop entry).
+      if (OperatingSystem.IsWindows())
+        await WindowsUninstallerRegistration.RegisterAsync();
 
       // Show restart prompt if a plugin reload was attempted but could not be confirmed.
       if (pluginReloadProblem is not null)
@@ -409,7 +411,7 @@ public partial class StepThree_UpdateViewModel : ObservableObject, IStepViewMode
   {
     // First throws if no staged transaction matches the target folder. The target must be one of
     // the selected installations, which were also passed to TryPrepareAsync.
-    if (!pluginUpdate.Transactions.First(t => t.XplaneFolder == target.XplaneFolder).Transaction.HasChanges)
+    if (!pluginUpdate.Transactions.First(t => t.XPlaneFolder == target.XplaneFolder).Transaction.HasChanges)
     {
       // Same package as the loaded plugin (a repair install, for instance). The running
       // build is already that version, so there is nothing to reload.
@@ -469,10 +471,14 @@ public partial class StepThree_UpdateViewModel : ObservableObject, IStepViewMode
   }
 
   /// <summary>
-  /// Intended to set executable permission on a file; currently a no-op.
+  /// Sets the executable permission on a file (not needed on Windows).
   /// </summary>
   private static void MakeExecutable(string filePath)
   {
+    if (OperatingSystem.IsWindows())
+      return;
+    File.SetUnixFileMode(filePath, File.GetUnixFileMode(filePath)
+      | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute);
   }
 
   /// <summary>

@@ -12,5 +12,8 @@ namespace mireTro.Installer.Views.CslInstaller.Steps
             // supply every bound member.
             this.DataContext = viewModel;
         }
+
+        // This constructor is needed for XAML compilation
+        public StepThree_CslInstall() { }
     }
 }

@@ -4,7 +4,7 @@ using mireTro.Installer.ViewModels.CslInstaller.Steps;
 
 namespace mireTro.Installer.Views.CslInstaller.Steps;
 
-public class StepTwo_Credentials : UserControl {
+public partial class StepTwo_Credentials : UserControl {
 	/// <summary>
 	/// The view model comes in through the constructor and is set as DataContext, which the
 	/// compiled bindings on QuamerioCid and QuamerioPassword read.
@@ -14,9 +14,6 @@ public class StepTwo_Credentials : UserControl {
 		DataContext = viewModel;
 	}
 
-	public void InitializeComponent(bool loadXaml = true) {
-		if (loadXaml) {
-			AvaloniaXamlLoader.Load(this);
-		}
-	}
+	// This constructor is needed for XAML compilation
+	public StepTwo_Credentials() { }
 }

@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using mireTro.Installer.Framework;
 
 namespace mireTro.Installer.Views.Uninstaller.Steps;
 

@@ -23,7 +23,12 @@ namespace mireTro.Installer.Views.Updater.Steps
                 miretroPath = System.IO.Path.Combine(PathProvider.AppDataPath, "Application", "mireTro.exe");
             }
 
-            if (System.IO.File.Exists(miretroPath))
+            if (System.IO.File.Exists(miretroPath) && OperatingSystem.IsLinux())
+            {
+                // The Linux client is one executable file: it is run, not handed to a file opener.
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(miretroPath) { UseShellExecute = false });
+            }
+            else if (System.IO.File.Exists(miretroPath))
             {
                 // If the control has no top-level window, the launcher is null and nothing starts.
                 var launcher = TopLevel.GetTopLevel(this)?.Launcher;
