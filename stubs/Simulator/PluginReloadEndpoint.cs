@@ -80,7 +80,7 @@ public sealed class PluginReloadEndpoint : IAsyncDisposable
 
     private async Task AnswerAsync(TcpClient client)
     {
-        using var _ = client;
+        using var connection = client;
         var stream = client.GetStream();
         using var reader = new StreamReader(stream, Encoding.UTF8);
         var request = JsonNode.Parse(await reader.ReadLineAsync(_stop.Token) ?? "{}");

@@ -5,6 +5,11 @@ using mireTro.Installer.Config;
 using mireTro.Installer.Io;
 using mireTro.Installer.ViewModels;
 using mireTro.Installer.ViewModels.Installer.Steps;
+using mireTro.Installer.ViewModels.Uninstaller.Steps;
+using mireTro.Installer.ViewModels.Updater.Steps;
+using System.IO.Compression;
+using System.Text.Json.Nodes;
+using Servers;
 using Quamerio.Miretro.Shared.MessageBox;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -18,8 +23,11 @@ public class InstallerTests : IDisposable
     public static AppBuilder BuildAvaloniaApp() =>
         AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
 
+    private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
+
     public void Dispose()
     {
+        Environment.SetEnvironmentVariable("HOME", _home);
         EmbeddedPayload.Source = typeof(EmbeddedPayload).Assembly;
         Directory.Delete(_root, true);
     }
@@ -33,36 +41,41 @@ public class InstallerTests : IDisposable
         return dir;
     }
 
-    [Fact]
-    public async Task Install_PutsClientPluginSoundsAndCredentialsInPlace()
+    /// <summary>
+    /// Runs a step's command on the UI thread. A failure shows the message box and waits for an
+    /// answer, so it is read from there.
+    /// </summary>
+    private static Task<string?> RunStepAsync(HeadlessUnitTestSession session, Func<MessageBoxOverlayViewModel, IStepViewModel> create)
+        => session.Dispatch(async () =>
+        {
+            var overlay = new MessageBoxOverlayViewModel();
+            var step = create(overlay);
+            var run = ((IAsyncRelayCommand)step.CompleteCommand).ExecuteAsync(null);
+            while (!run.IsCompleted && !overlay.IsVisible)
+                await Task.Delay(20);
+            return overlay.IsVisible ? overlay.Message : step.IsValid ? null : "step not complete";
+        }, CancellationToken.None);
+
+    private async Task<(string Xplane, string App)> InstallAsync(HeadlessUnitTestSession session)
     {
         EmbeddedPayload.Source = typeof(InstallerTests).Assembly;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_root, "data"));
         var xplane = MakeXplane("X-Plane 12");
-        var app = Path.Combine(_root, "app");
-        var state = new WizardStateService { MiretroInstallFolder = app, XplaneInstances = [xplane] };
-        var overlay = new MessageBoxOverlayViewModel();
-
-        using var session = HeadlessUnitTestSession.StartNew(typeof(InstallerTests));
-        var error = await session.Dispatch(async () =>
+        var state = new WizardStateService { MiretroInstallFolder = Path.Combine(_root, "app"), XplaneInstances = [xplane] };
+        Assert.Null(await RunStepAsync(session, overlay => new StepFour_InstallViewModel(state, overlay)));
+        Assert.Null(await RunStepAsync(session, overlay => new StepFive_CredentialsViewModel(state, overlay)
         {
-            var install = new StepFour_InstallViewModel(state, overlay);
-            var run = ((IAsyncRelayCommand)install.CompleteCommand).ExecuteAsync(null);
-            // A failure shows the message box and waits for an answer, so it is read from there.
-            while (!run.IsCompleted && !overlay.IsVisible)
-                await Task.Delay(20);
-            if (overlay.IsVisible)
-                return overlay.Message;
+            QuamerioId = "1234567", QuamerioPassword = "s3cret", RealName = "Test Pilot",
+        }));
+        return (xplane, state.MiretroInstallFolder);
+    }
 
-            var credentials = new StepFive_CredentialsViewModel(state, overlay)
-            {
-                QuamerioId = "1234567", QuamerioPassword = "s3cret", RealName = "Test Pilot",
-            };
-            await ((IAsyncRelayCommand)credentials.CompleteCommand).ExecuteAsync(null);
-            return install.InstallComplete ? null : "install not complete";
-        }, CancellationToken.None);
+    [Fact]
+    public async Task Install_PutsClientPluginSoundsAndCredentialsInPlace()
+    {
+        using var session = HeadlessUnitTestSession.StartNew(typeof(InstallerTests));
+        var (xplane, app) = await InstallAsync(session);
 
-        Assert.Null(error);
         var client = Path.Combine(app, AppImageLaunchConfigWriter.ClientFileName);
         Assert.True(File.GetUnixFileMode(client).HasFlag(UnixFileMode.UserExecute));
         Assert.Contains(client, File.ReadAllText(Path.Combine(_root, "data", "applications", "mireTro.desktop")));
@@ -71,6 +84,100 @@ public class InstallerTests : IDisposable
         var config = new MiretroConfig();
         config.LoadConfig();
         Assert.Equal(("1234567", "s3cret", "Test Pilot"), (config.UserId, config.PasswordDecrypted, config.Name));
+    }
+
+    [Fact]
+    public async Task Update_ReplacesClientAndPluginAndHotReloadsThePlugin()
+    {
+        EmbeddedPayload.Source = typeof(InstallerTests).Assembly;
+        var xplane = MakeXplane("X-Plane 12");
+        var xpl = Path.Combine(xplane, "Resources", "plugins", "mireTro", "lin_x64", "mireTro.xpl");
+        var client = Path.Combine(_root, "app", AppImageLaunchConfigWriter.ClientFileName);
+        Directory.CreateDirectory(Path.GetDirectoryName(xpl)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(client)!);
+        File.WriteAllText(xpl, "older plugin");
+        File.WriteAllText(client, "older client");
+        await using var plugin = new Simulator.PluginReloadEndpoint(Path.Combine(xplane, "Resources", "plugins", "mireTro"), "0.1.0-dev")
+        {
+            ReloadTime = TimeSpan.FromMilliseconds(200),
+        };
+        var bootId = plugin.BootId;
+        var state = new WizardStateService { XplaneInstances = [xplane] };
+
+        using var session = HeadlessUnitTestSession.StartNew(typeof(InstallerTests));
+        Assert.Null(await RunStepAsync(session, overlay =>
+            new StepThree_UpdateViewModel(state, overlay, client, $"127.0.0.1:{plugin.Port}")));
+
+        Assert.NotEqual("older plugin", File.ReadAllText(xpl));
+        Assert.NotEqual("older client", File.ReadAllText(client));
+        Assert.NotNull(plugin.BootId);
+        Assert.NotEqual(bootId, plugin.BootId);
+    }
+
+    [Fact]
+    public async Task PluginUpdate_FailingInOneFolder_RestoresEveryFolder()
+    {
+        EmbeddedPayload.Source = typeof(InstallerTests).Assembly;
+        string[] folders = [MakeXplane("A"), MakeXplane("B")];
+        var xpls = folders.Select(x => Path.Combine(x, "Resources", "plugins", "mireTro", "lin_x64", "mireTro.xpl")).ToList();
+        foreach (var xpl in xpls)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(xpl)!);
+            File.WriteAllText(xpl, "older plugin");
+        }
+        using var archive = new ZipArchive(EmbeddedPayload.OpenPlugin());
+        using var update = await PluginUpdateSet.StageAsync(archive, folders);
+
+        File.Delete(xpls[1] + ".miretro-new");
+
+        Assert.Throws<IOException>(update.CommitAll);
+        Assert.All(xpls, xpl => Assert.Equal("older plugin", File.ReadAllText(xpl)));
+    }
+
+    [Fact]
+    public async Task Csl_InstallsThePackageAndItsEntry_AndShowsARefusedPassword()
+    {
+        await using var servers = await HttpServices.StartAsync(0);
+        StepSix_CslViewModel.ServicesUrl = HttpServices.BaseUrl(servers);
+        var xplane = MakeXplane("X-Plane 12");
+        var state = new WizardStateService { XplaneInstances = [xplane], QuamerioCid = "1000001", QuamerioPassword = "wrong" };
+        var csl = new StepSix_CslViewModel(state, new MessageBoxOverlayViewModel());
+
+        await csl.DownloadModelSet.ExecuteAsync(null);
+        Assert.Contains("Wrong password", csl.ProgressText);
+        Assert.False(csl.DownloadComplete);
+
+        state.QuamerioPassword = "secret1";
+        await csl.DownloadModelSet.ExecuteAsync(null);
+        Assert.True(csl.DownloadComplete);
+        var resources = Path.Combine(xplane, "Resources", "plugins", "mireTro", "Resources");
+        Assert.True(File.Exists(Path.Combine(resources, "CSL", "Bluebell", "xsb_aircraft.txt")));
+        Assert.Equal("Resources/plugins/mireTro/Resources/CSL/Bluebell",
+            JsonNode.Parse(File.ReadAllText(Path.Combine(resources, "config.json")))!["cslPackages"]![0]!["path"]!.ToString());
+    }
+
+    [Fact]
+    public async Task Uninstall_RemovesWhatTheInstallWrote_AndRefusesAFolderThatIsNoInstall()
+    {
+        using var session = HeadlessUnitTestSession.StartNew(typeof(InstallerTests));
+        var (xplane, app) = await InstallAsync(session);
+        Directory.CreateDirectory(Path.Combine(_root, ".x-plane"));
+        File.WriteAllText(Path.Combine(_root, ".x-plane", "x-plane_install_12.txt"), xplane);
+        Environment.SetEnvironmentVariable("HOME", _root);
+        var uninstall = new StepThree_UninstallViewModel(new StepTwo_SelectPluginsViewModel(), new StepFour_FinishViewModel());
+
+        var downloads = Directory.CreateDirectory(Path.Combine(_root, "Downloads")).FullName;
+        PathProvider.SetAppDataPath(downloads);
+        await uninstall.UninstallCommand.ExecuteAsync(null);
+        Assert.Contains("not a mireTro installation", uninstall.ErrorMessage);
+        Assert.True(Directory.Exists(downloads));
+
+        PathProvider.SetAppDataPath(app);
+        await uninstall.UninstallCommand.ExecuteAsync(null);
+        Assert.True(uninstall.IsComplete, uninstall.ErrorMessage);
+        Assert.False(Directory.Exists(app));
+        Assert.False(Directory.Exists(Path.Combine(xplane, "Resources", "plugins", "mireTro")));
+        Assert.False(File.Exists(Path.Combine(_root, "data", "applications", "mireTro.desktop")));
     }
 
     [Fact]
