@@ -1,16 +1,28 @@
 // Stands in for the update server: GET /version.json is the version manifest (data/version.json,
 // its {base} pointing back here and {installer-sha256} the checksum of the installer file served),
 // GET /downloads/mireTro-Installer that installer file: the one the README command publishes
-// (artifacts/installer/mireTro-Installer under the working folder), or the file that
-// MIRETRO_INSTALLER_FILE names. Without the file the download answers 404.
+// (artifacts/installer/mireTro-Installer in the working folder or the nearest folder above it),
+// or the file that MIRETRO_INSTALLER_FILE names. Without the file the download answers 404.
 using System.Security.Cryptography;
 
 namespace Servers;
 
 public static class UpdateRoutes
 {
-    public static string InstallerFile { get; set; } = Path.GetFullPath(
-        Environment.GetEnvironmentVariable("MIRETRO_INSTALLER_FILE") ?? "artifacts/installer/mireTro-Installer");
+    public static string InstallerFile { get; set; } = Environment.GetEnvironmentVariable("MIRETRO_INSTALLER_FILE") is { Length: > 0 } file
+        ? Path.GetFullPath(file)
+        : FindPublishedInstaller();
+
+    private static string FindPublishedInstaller()
+    {
+        var relative = Path.Combine("artifacts", "installer", "mireTro-Installer");
+        for (var folder = new DirectoryInfo(Directory.GetCurrentDirectory()); folder is not null; folder = folder.Parent)
+        {
+            if (File.Exists(Path.Combine(folder.FullName, relative)))
+                return Path.Combine(folder.FullName, relative);
+        }
+        return Path.GetFullPath(relative);
+    }
 
     public static void Map(WebApplication app)
     {
