@@ -23,6 +23,7 @@ using Quamerio.Miretro.PluginSdk;
 using Quamerio.Miretro.Ui;
 using Quamerio.Miretro.Ui.MessagesArea;
 using Quamerio.Miretro.Ui.Startup;
+using Quamerio.Miretro.Ui.Themes;
 using Quamerio.Miretro.Ui.Update;
 using Quamerio.Miretro.Updates;
 using Quamerio.Miretro.Ui.Views;
@@ -31,11 +32,6 @@ using Quamerio.Miretro.Voice;
 using Quamerio.Miretro.Shared.MessageBox;
 
 namespace Quamerio.Miretro;
-
-internal static class AppRuntimeOptions
-{
-    public static bool UseDownstairsGeekServers { get; set; }
-}
 
 public class App : Application
 {
@@ -55,6 +51,7 @@ public class App : Application
         Dispatcher.UIThread.UnhandledException += UIThread_UnhandledException;
 
         AvaloniaXamlLoader.Load(this);
+        AppStyles.Register(this);
     }
 
     public override async void OnFrameworkInitializationCompleted()
