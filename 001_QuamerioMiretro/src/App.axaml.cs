@@ -280,7 +280,7 @@ public class App : Application
                 dialogResult = await overlay.ShowAsync(
                     result.ChannelInfo,
                     isMandatory: isMandatory,
-                    currentChannel: miretroConfig.ReleaseChannel,
+                    channel: miretroConfig.ReleaseChannel,
                     pluginHotReloadAvailable: xplaneAdapter.PluginReload?.IsSupported == true);
             }
             finally
