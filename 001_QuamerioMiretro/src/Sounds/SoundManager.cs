@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Quamerio.Miretro.Config;
+using Quamerio.Miretro.Events;
+using Quamerio.Miretro.Events.EventBus;
 using Quamerio.Miretro.Io;
 
 namespace Quamerio.Miretro.Sounds
@@ -12,6 +14,8 @@ namespace Quamerio.Miretro.Sounds
     {
         private readonly IMiretroConfig _miretroConfig;
         private readonly SoundEffectPlayer<SoundEvent> _soundPlayer;
+        private readonly List<IDisposable> _subscriptions = [];
+        private string _callsign = string.Empty;
 
         public SoundManager(IMiretroConfig miretroConfig)
         {
@@ -24,10 +28,37 @@ namespace Quamerio.Miretro.Sounds
             _soundPlayer.RegisterSounds(GetNotificationSoundMappings());
 
             InitializePlaybackDevice();
+
+            // Each notification the alert settings name plays its sound while that alert is on.
+            var bus = EventBus.Instance;
+            _subscriptions.Add(bus.Subscribe<NetworkConnected>(e => _callsign = e.Callsign));
+            _subscriptions.Add(bus.Subscribe<PrivateMessageReceived>(_ => PlayIf(_miretroConfig.AlertPrivateMessage, SoundEvent.PrivateMessage)));
+            _subscriptions.Add(bus.Subscribe<IncomingRadioMessageReceived>(OnRadioMessageReceived));
+            _subscriptions.Add(bus.Subscribe<BroadcastMessageReceived>(_ => PlayIf(_miretroConfig.AlertNetworkBroadcast, SoundEvent.Broadcast)));
+            _subscriptions.Add(bus.Subscribe<SelcalAlertReceived>(_ => PlayIf(_miretroConfig.AlertSelcalNotification, SoundEvent.Selcal)));
+            _subscriptions.Add(bus.Subscribe<NetworkDisconnected>(_ => PlayIf(_miretroConfig.AlertDisconnected, SoundEvent.Alert)));
+            _subscriptions.Add(bus.Subscribe<ErrorOccurred>(_ => Play(SoundEvent.Error)));
+        }
+
+        /// <summary>
+        /// A radio message that starts with the own callsign is addressed to this client.
+        /// </summary>
+        private void OnRadioMessageReceived(IncomingRadioMessageReceived e)
+        {
+            if (_callsign.Length > 0 && e.Message.StartsWith(_callsign, System.StringComparison.OrdinalIgnoreCase))
+                PlayIf(_miretroConfig.AlertDirectRadioMessage, SoundEvent.DirectRadioMessage);
+            else
+                PlayIf(_miretroConfig.AlertRadioMessage, SoundEvent.RadioMessage);
+        }
+
+        private void PlayIf(bool alertOn, SoundEvent sound)
+        {
+            if (alertOn) Play(sound);
         }
 
         public void Dispose()
         {
+            _subscriptions.ForEach(s => s.Dispose());
             _soundPlayer.UnloadAllSounds();
             _soundPlayer.Dispose();
         }
