@@ -80,7 +80,7 @@ public sealed class SimulatorStandIn : IDisposable
         XplaneSdkVersion = 400,
         BootId = Guid.NewGuid().ToString("N"),
         PluginPath = AppContext.BaseDirectory,
-        ReloadUnavailableReason = "the stand-in has no reload endpoint"
+        ReloadSupported = true
     };
 
     public void SendPluginVersion() => Send(PluginVersion);
