@@ -12,4 +12,5 @@ public record AppConfiguration(
 public record QuamerioStatus(
     string MetarUrl,
     string AuthUrl,
-    string NetworkServer);
+    string NetworkServer,
+    string VoiceUrl);

@@ -22,6 +22,11 @@ public interface IAppConfigurationProvider
     string NetworkServer { get; }
 
     /// <summary>
+    /// The voice API that the voice SDK connects to.
+    /// </summary>
+    string VoiceUrl { get; }
+
+    /// <summary>
     /// Loads the remote configuration; throws when it cannot be read.
     /// </summary>
     Task Initialize();

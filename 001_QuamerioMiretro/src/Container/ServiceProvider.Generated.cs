@@ -127,7 +127,7 @@ namespace Quamerio.Miretro.Container
 
         IVoiceManager IServiceProvider<IVoiceManager>.GetService() =>
             Singleton(ref _IVoiceManager, () => new VoiceManager(GetService<IMiretroConfig>(), GetService<INetworkManager>(), GetService<IXplaneAdapter>(),
-                GetService<ILoggerFactory>()));
+                GetService<ILoggerFactory>(), GetService<IAppConfigurationProvider>()));
 
         IUserAircraftManager IServiceProvider<IUserAircraftManager>.GetService() =>
             Singleton(ref _IUserAircraftManager, () => new UserAircraftManager());

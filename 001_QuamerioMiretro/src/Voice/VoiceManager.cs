@@ -71,7 +71,8 @@ public class VoiceManager : IVoiceManager, IDisposable
         IMiretroConfig miretroConfig, 
         INetworkManager networkManager, 
         IXplaneAdapter xplaneAdapter,
-        ILoggerFactory loggerFactory)
+        ILoggerFactory loggerFactory,
+        IAppConfigurationProvider appConfigurationProvider)
     {
         _audioBackends = new();
         _captureDevices = new();
@@ -94,7 +95,7 @@ public class VoiceManager : IVoiceManager, IDisposable
         var version = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyInformationalVersionAttribute>();
         var appIdentifyingString = $"{productName} {version?.InformationalVersion}";
 
-        var mirolorClient = new MirolorClient(appIdentifyingString, ClientType.Pilot, _serverUrlOverride ?? "https://voice1.quamerio.net", ilp);
+        var mirolorClient = new MirolorClient(appIdentifyingString, ClientType.Pilot, _serverUrlOverride ?? appConfigurationProvider.VoiceUrl, ilp);
 
         _mirolorClient = mirolorClient;
         _mirolorClient.BackendsChanged += OnBackendsChanged;
