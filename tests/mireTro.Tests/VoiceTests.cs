@@ -5,6 +5,7 @@ using Quamerio.Miretro.Config;
 using Quamerio.Miretro.Container;
 using Quamerio.Miretro.Io;
 using Quamerio.Miretro.Networking;
+using Quamerio.Miretro.Networking.XplaneAdapter;
 using Quamerio.Miretro.Voice;
 using Servers;
 using SimulatorStandIn = simulator::Simulator.SimulatorStandIn;
@@ -29,6 +30,9 @@ public class VoiceTests
         var configuration = container.GetService<IAppConfigurationProvider>();
         configuration.ConfigurationUrl = HttpServices.BaseUrl(servers) + "/configuration.json";
         await configuration.Initialize();
+        // As in App, the simulator link is up with its radios (here holding PTT) before voice starts.
+        simulator.Execute("ptt on");
+        await SimulatorLinkTests.WaitUntil(() => container.GetService<IXplaneAdapter>().CurrentRadioStack?.PttPressed == true);
         container.GetService<IVoiceManager>();
 
         // The other client listens on COM1's frequency, 122.800.
@@ -46,7 +50,6 @@ public class VoiceTests
         await other.ConnectAsync();
 
         await container.GetService<INetworkManager>().Connect("AB12", "C172", null, false);
-        simulator.Execute("ptt on");
         Assert.Equal("AB12", await heard.Task.WaitAsync(TimeSpan.FromSeconds(15)));
     }
 }

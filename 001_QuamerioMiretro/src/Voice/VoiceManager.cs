@@ -80,7 +80,7 @@ public class VoiceManager : IVoiceManager, IDisposable
         _miretroConfig = miretroConfig;
         _networkManager = networkManager;
         _xplaneAdapter = xplaneAdapter;
-        _serverUrlOverride = AppRuntimeOptions.UseDownstairsGeekServers ? "https://mirolor.ralvemex.com" : null;
+        _serverUrlOverride = AppRuntimeOptions.UseDownstairsGeekServers ? "https://mirolor.altservers.example" : null;
         var ilp = loggerFactory;
 
         _networkConnectedHandler = EventBus.Instance.Subscribe<NetworkConnected>(HandleNetworkConnected);
@@ -894,6 +894,10 @@ public class VoiceManager : IVoiceManager, IDisposable
         // A tower view connection never starts voice.
         if (e.IsTowerView)
             return; // Tower view recieved, do not connect to voice server
+        // The simulator link publishes its radio stack only when it changes, so the one it holds
+        // is taken up here: it may have come before voice started, or before a disconnect cleared it.
+        if (_radioStack == null && _xplaneAdapter.CurrentRadioStack is { } radioStack)
+            HandleRadioStackStateChanged(new RadioStackStateChanged(radioStack));
         ConnectVoice();
     }
 
