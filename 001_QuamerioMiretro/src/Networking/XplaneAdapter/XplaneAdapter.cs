@@ -59,6 +59,7 @@ public class XplaneAdapter : IXplaneAdapter, IDisposable
         _subscriptions.Add(bus.Subscribe<RealNameReceived>(OnRealNameReceived));
         _subscriptions.Add(bus.Subscribe<AtcPositionReceived>(OnAtcPositionReceived));
         _subscriptions.Add(bus.Subscribe<DeleteAtcReceived>(e => UpdateNearbyAtc(stations => stations.Remove(e.From))));
+        _subscriptions.Add(bus.Subscribe<MessageColorsChanged>(_ => SendMessageColors(config)));
 
         _ = RunAsync(_cancellation.Token);
     }
@@ -85,6 +86,29 @@ public class XplaneAdapter : IXplaneAdapter, IDisposable
     public void DeletePlane(DeletePlaneDto plane) => Send(plane);
     public void RemoveAllPlanes() => Send(new DeleteAllPlanesDto());
     public void ClearNearbyAtc() => UpdateNearbyAtc(stations => stations.Clear());
+
+    /// <summary>
+    /// The plugin shows messages in the colours set in the settings, each as 0xRRGGBB.
+    /// </summary>
+    private void SendMessageColors(IMiretroConfig config)
+    {
+        static int Rgb(string? hex, MessageColorRole role) => Convert.ToInt32(MessageColorDefaults.NormalizeHex(hex, role)[1..], 16);
+        Send(new MessageColorsDto
+        {
+            Server = Rgb(config.ServerMessageColor, MessageColorRole.Server),
+            IncomingPrivate = Rgb(config.IncomingPrivateMessageColor, MessageColorRole.IncomingPrivate),
+            OutgoingPrivate = Rgb(config.OutgoingPrivateMessageColor, MessageColorRole.OutgoingPrivate),
+            IncomingRadioPrimary = Rgb(config.IncomingRadioPrimaryMessageColor, MessageColorRole.IncomingRadioPrimary),
+            IncomingRadioSecondary = Rgb(config.IncomingRadioSecondaryMessageColor, MessageColorRole.IncomingRadioSecondary),
+            OutgoingRadio = Rgb(config.OutgoingRadioMessageColor, MessageColorRole.OutgoingRadio),
+            Broadcast = Rgb(config.BroadcastMessageColor, MessageColorRole.Broadcast),
+            Wallop = Rgb(config.WallopMessageColor, MessageColorRole.Wallop),
+            Info = Rgb(config.InfoMessageColor, MessageColorRole.Info),
+            Notes = Rgb(config.NotesMessageColor, MessageColorRole.Notes),
+            Warning = Rgb(config.WarningMessageColor, MessageColorRole.Warning),
+            Error = Rgb(config.ErrorMessageColor, MessageColorRole.Error)
+        });
+    }
 
     private void Send(object message)
     {
