@@ -2,7 +2,10 @@
 # The one command: builds the stand-ins and the solution, then runs every test.
 set -euo pipefail
 cd "$(dirname "$0")"
-bash stubs/Payload/make.sh
+# The installer's payload: the client published as one executable (it stands in for the AppImage),
+# the plugin stand-in, version and release notes; the installer's build embeds it.
+dotnet publish 001_QuamerioMiretro/mireTro.csproj -c Release --use-current-runtime --self-contained false -p:PublishSingleFile=true -p:IncludeNativeLibrariesForSelfExtract=true -o artifacts/client
+bash stubs/Payload/make.sh artifacts/client/mireTro
 dotnet build mireTro.sln -c Release
 dotnet test mireTro.sln -c Release --no-build
 # The single-file installer that the update stand-in serves (after the tests, so its runtime-specific
