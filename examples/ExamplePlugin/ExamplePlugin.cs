@@ -4,7 +4,7 @@ namespace ExamplePlugin;
 
 /// <summary>
 /// Logs the broker's events to the console and, once connected, posts a debug message and asks for
-/// the METAR of EGLL.
+/// the METAR of EGLL, which it posts to the Messages tab when it arrives.
 /// </summary>
 public class ExamplePlugin : IPlugin
 {
@@ -18,7 +18,11 @@ public class ExamplePlugin : IPlugin
             broker.RequestMetar("EGLL");
         };
         broker.NetworkDisconnected += (_, _) => Console.WriteLine("[ExamplePlugin] disconnected");
-        broker.MetarReceived += (_, e) => Console.WriteLine($"[ExamplePlugin] METAR {e.Metar}");
+        broker.MetarReceived += (_, e) =>
+        {
+            Console.WriteLine($"[ExamplePlugin] METAR {e.Metar}");
+            broker.PostDebugMessage($"Example plugin: METAR {e.Metar}");
+        };
         broker.RadioMessageReceived += (_, e) => Console.WriteLine($"[ExamplePlugin] radio {e.From}: {e.Message}");
         broker.PrivateMessageReceived += (_, e) => Console.WriteLine($"[ExamplePlugin] private {e.From}: {e.Message}");
         broker.ControllerAdded += (_, e) => Console.WriteLine($"[ExamplePlugin] controller {e.Callsign} on {e.FrequencyHz}");

@@ -51,9 +51,7 @@ public class PluginTests : IAsyncLifetime
     public async Task ExamplePluginIsLoadedAndActsOnConnect()
     {
         var posted = new ConcurrentQueue<string>();
-        var metars = new ConcurrentQueue<string>();
         using var postedSub = EventBus.Instance.Subscribe<MessagePosted>(e => posted.Enqueue(e.Message));
-        using var metarSub = EventBus.Instance.Subscribe<MetarReceived>(e => metars.Enqueue(e.Metar));
         using var simulator = new SimulatorStandIn(0, TextWriter.Null);
         _container.GetService<IMiretroConfig>().XplanePort = simulator.Port;
         var broker = _container.GetService<PluginBroker>();
@@ -64,7 +62,7 @@ public class PluginTests : IAsyncLifetime
 
         broker.RequestConnect("AB12", "C172", "");
         await SimulatorLinkTests.WaitUntil(() => posted.Contains("Example plugin: connected as AB12"), 10);
-        await SimulatorLinkTests.WaitUntil(() => metars.Any(m => m.StartsWith("EGLL")), 10);
+        await SimulatorLinkTests.WaitUntil(() => posted.Any(m => m.StartsWith("Example plugin: METAR EGLL")), 10);
         Assert.Throws<AlreadyConnectedException>(() => broker.RequestConnect("AB12", "C172", ""));
         _container.GetService<INetworkManager>().Disconnect();
     }
