@@ -2,6 +2,7 @@ extern alias simulator;
 using Avalonia;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
+using Microsoft.AspNetCore.Builder;
 using Quamerio.Miretro.Config;
 using Quamerio.Miretro.Container;
 using Quamerio.Miretro.Io;
@@ -9,6 +10,7 @@ using Quamerio.Miretro.Ui;
 using Quamerio.Miretro.Ui.Settings;
 using Quamerio.Miretro.Ui.ViewModels;
 using Quamerio.Miretro.Updates;
+using Servers;
 using SimulatorStandIn = simulator::Simulator.SimulatorStandIn;
 
 namespace mireTro.Tests;
@@ -17,7 +19,7 @@ namespace mireTro.Tests;
 /// The Settings window's five pages through its view model, with the app's services, the
 /// MiretroConfig.json they save to and the simulator stand-in.
 /// </summary>
-public class SettingsTests : IDisposable, ICloseable
+public class SettingsTests : IAsyncLifetime, ICloseable
 {
     private readonly StringWriter _simulatorLog = new();
     private readonly TextWriter _log;
@@ -26,6 +28,7 @@ public class SettingsTests : IDisposable, ICloseable
     private readonly IMiretroConfig _config;
     private readonly string _file;
     private bool _closed;
+    private WebApplication _servers = null!;
 
     public SettingsTests()
     {
@@ -38,10 +41,20 @@ public class SettingsTests : IDisposable, ICloseable
         _config.XplanePort = _simulator.Port;
     }
 
-    public void Dispose()
+    // Voice, which the Audio page drives, starts as in App: once the remote configuration is loaded.
+    public async Task InitializeAsync()
+    {
+        _servers = await HttpServices.StartAsync(0);
+        var configuration = _container.GetService<IAppConfigurationProvider>();
+        configuration.ConfigurationUrl = HttpServices.BaseUrl(_servers) + "/configuration.json";
+        await configuration.Initialize();
+    }
+
+    public async Task DisposeAsync()
     {
         _container.Dispose();
         _simulator.Dispose();
+        await _servers.DisposeAsync();
     }
 
     void ICloseable.Close() => _closed = true;
