@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using Serilog;
+using Quamerio.Miretro.Bootstrapping;
 using Quamerio.Miretro.Config;
 using Quamerio.Miretro.Events;
 using Quamerio.Miretro.Events.EventBus;
@@ -291,19 +292,19 @@ public class XplaneAdapter : IXplaneAdapter, IDisposable
             if (before.Count > 0 && before.SequenceEqual(_nearbyAtc))
                 return;
 
-            List<NearbyAtcDto.AtcStation> Of(params string[] suffixes) => _nearbyAtc.Values
-                .Where(s => suffixes.Any(suffix => s.Callsign.EndsWith(suffix, StringComparison.OrdinalIgnoreCase)))
+            List<NearbyAtcDto.AtcStation> Of(GroupType type) => _nearbyAtc.Values
+                .Where(s => GroupTypes.Of(s.Callsign) == type)
                 .ToList();
             nearbyAtc = new NearbyAtcDto
             {
-                Center = Of("_CTR", "_FSS"),
-                ApproachDeparture = Of("_APP", "_DEP"),
-                Tower = Of("_TWR"),
-                Ground = Of("_GND"),
-                ClearanceDelivery = Of("_DEL"),
-                Atis = Of("_ATIS"),
-                Ramp = Of("_RMP"),
-                Observers = Of("_OBS")
+                Center = Of(GroupType.Center),
+                ApproachDeparture = Of(GroupType.ApproachDeparture),
+                Tower = Of(GroupType.Tower),
+                Ground = Of(GroupType.Ground),
+                ClearanceDelivery = Of(GroupType.ClearanceDelivery),
+                Atis = Of(GroupType.Atis),
+                Ramp = Of(GroupType.Ramp),
+                Observers = Of(GroupType.Observers)
             };
         }
 

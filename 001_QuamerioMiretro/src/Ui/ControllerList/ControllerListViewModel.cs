@@ -13,16 +13,16 @@ namespace Quamerio.Miretro.Ui.ControllerList;
 /// </summary>
 public class ControllerListViewModel : ObservableViewModelBase, IDisposable
 {
-    private static readonly (GroupType Type, string Name, string[] Suffixes)[] Groups =
+    private static readonly (GroupType Type, string Name)[] Groups =
     [
-        (GroupType.Center, "Center", ["_CTR", "_FSS"]),
-        (GroupType.ApproachDeparture, "Approach/Departure", ["_APP", "_DEP"]),
-        (GroupType.Tower, "Tower", ["_TWR"]),
-        (GroupType.Ground, "Ground", ["_GND"]),
-        (GroupType.ClearanceDelivery, "Clearance Delivery", ["_DEL"]),
-        (GroupType.Atis, "ATIS", ["_ATIS"]),
-        (GroupType.Ramp, "Ramp", ["_RMP"]),
-        (GroupType.Observers, "Observers", ["_OBS"])
+        (GroupType.Center, "Center"),
+        (GroupType.ApproachDeparture, "Approach/Departure"),
+        (GroupType.Tower, "Tower"),
+        (GroupType.Ground, "Ground"),
+        (GroupType.ClearanceDelivery, "Clearance Delivery"),
+        (GroupType.Atis, "ATIS"),
+        (GroupType.Ramp, "Ramp"),
+        (GroupType.Observers, "Observers")
     ];
 
     private readonly Dictionary<GroupType, ControllerGroupViewModel> _groups = new();
@@ -58,11 +58,12 @@ public class ControllerListViewModel : ObservableViewModelBase, IDisposable
             return;
         }
 
-        var index = Array.FindIndex(Groups, g => g.Suffixes.Any(s => e.From.EndsWith(s, StringComparison.OrdinalIgnoreCase)));
+        var groupType = GroupTypes.Of(e.From);
+        var index = Array.FindIndex(Groups, g => g.Type == groupType);
         if (index < 0)
             return;
 
-        var (type, name, _) = Groups[index];
+        var (type, name) = Groups[index];
         if (!_groups.TryGetValue(type, out var group))
         {
             group = new ControllerGroupViewModel(name, type);
