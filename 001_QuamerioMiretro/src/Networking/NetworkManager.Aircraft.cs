@@ -5,6 +5,7 @@ using Quamerio.Miretro.Networking.Aircraft;
 using Quamerio.Miretro.Networking.Aircraft.Configuration;
 using Quamerio.Miretro.Networking.XplaneAdapter;
 using Quamerio.Miretro.Networking.XplaneAdapter.Dto;
+using Quamerio.Miretro.Ui.Formatting;
 using Quamerio.Network;
 
 namespace Quamerio.Miretro.Networking;
@@ -65,10 +66,9 @@ public partial class NetworkManager
     /// </summary>
     private void OnRadioStackChanged(RadioStackState radios)
     {
-        static int Network(int hz) => hz / 1000 - 100000;
         var powered = radios.AvionicsPowerOn || radios.OverrideRadioPower;
-        var com1 = Network(radios.Com1Frequency);
-        var com2 = Network(radios.Com2Frequency);
+        var com1 = FrequencyFormatter.ToNetwork(radios.Com1Frequency);
+        var com2 = FrequencyFormatter.ToNetwork(radios.Com2Frequency);
 
         _listening = powered ? new[] { (radios.Com1RxEnabled, com1), (radios.Com2RxEnabled, com2) }
             .Where(r => r.Item1).Select(r => r.Item2).Distinct().ToArray() : [];

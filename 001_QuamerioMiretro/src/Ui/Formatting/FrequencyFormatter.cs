@@ -13,6 +13,11 @@ public static class FrequencyFormatter
         return (frequency + 100000) * 1000;
     }
 
+    public static int ToNetwork(int hz)
+    {
+        return hz / 1000 - 100000;
+    }
+
     /// <summary>
     /// A 25 kHz channel written with two decimals (122.82, 122.87) becomes the channel it names
     /// (122.825, 122.875), so both spellings of one channel compare equal.
