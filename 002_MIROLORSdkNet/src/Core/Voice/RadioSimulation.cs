@@ -1,4 +1,3 @@
-using System.Buffers;
 using System.Runtime.CompilerServices;
 using MIROLOR.Sdk.Net.Core.Api.Models;
 using MIROLOR.Sdk.Net.Core.Audio;
@@ -462,23 +461,10 @@ internal class RadioSimulation : ISampleSink, ICompressedFrameSink, IDisposable
             audioPacket.Transceivers.Add(new TxTransceiver(transceiver.Id));
         }
 
-        var length = compressedData.Length;
-        // The rented array can be longer than length, so Audio gets only the copied prefix; any
-        // trailing bytes would corrupt the Opus frame at the receiver.
-        var buffer = ArrayPool<byte>.Shared.Rent(length);
-        try
-        {
-            compressedData.CopyTo(buffer.AsSpan(0, length));
-            audioPacket.Audio = buffer[..length];
-            _udpChannel.SendDto(audioPacket);
-        }
-        finally
-        {
-            ArrayPool<byte>.Shared.Return(buffer);
-            // Audio is cleared after the array is returned, so the packet never keeps a reference
-            // to a pooled array.
-            audioPacket.Audio = null;
-        }
+        // Audio holds exactly the frame's bytes; any trailing bytes would corrupt the Opus frame at
+        // the receiver.
+        audioPacket.Audio = compressedData.ToArray();
+        _udpChannel.SendDto(audioPacket);
     }
 
     /// <summary>
