@@ -17,7 +17,6 @@ using Quamerio.Miretro.Events;
 using Quamerio.Miretro.Events.EventBus;
 using Quamerio.Miretro.Io;
 using Quamerio.Miretro.Logging;
-using Quamerio.Miretro.Networking;
 using Quamerio.Miretro.Networking.TypeCodes;
 using Quamerio.Miretro.Networking.XplaneAdapter;
 using Quamerio.Miretro.PluginSdk;
@@ -193,11 +192,10 @@ public class App : Application
             var plusIdx = cleaned.IndexOf('+');
             if (plusIdx >= 0) cleaned = cleaned.Substring(0, plusIdx);
 
-            // These are resolved only for their side effects, so voice, the plugin broker and the
-            // CTAF handler exist before the main window opens and plugins load.
+            // These are resolved only for their side effects, so voice and the plugin broker exist
+            // before the main window opens and plugins load.
             _serviceProvider.GetService<IVoiceManager>();
             _serviceProvider.GetService<PluginBroker>();
-            _serviceProvider.GetService<ICtafHandler>();
 
             desktop.MainWindow = _serviceProvider.GetService<MainWindow>();
             // Posted once the main window's Messages tab, which shows it, exists.

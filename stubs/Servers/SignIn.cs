@@ -32,8 +32,6 @@ public sealed class SignIn(string usersFile)
         });
     }
 
-    public JsonNode? FindUser(string cid) => Users().FirstOrDefault(u => u["cid"]?.ToString() == cid);
-
     private IEnumerable<JsonNode> Users() => JsonNode.Parse(File.ReadAllText(usersFile))!.AsArray().OfType<JsonNode>();
 
     private string Issue(string cid)

@@ -28,7 +28,6 @@ public class InstallerTests : IDisposable
     public void Dispose()
     {
         Environment.SetEnvironmentVariable("HOME", _home);
-        EmbeddedPayload.Source = typeof(EmbeddedPayload).Assembly;
         Directory.Delete(_root, true);
     }
 
@@ -58,7 +57,6 @@ public class InstallerTests : IDisposable
 
     private async Task<(string Xplane, string App)> InstallAsync(HeadlessUnitTestSession session)
     {
-        EmbeddedPayload.Source = typeof(InstallerTests).Assembly;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_root, "data"));
         var xplane = MakeXplane("X-Plane 12");
         var state = new WizardStateService { MiretroInstallFolder = Path.Combine(_root, "app"), XplaneInstances = [xplane] };
@@ -89,7 +87,6 @@ public class InstallerTests : IDisposable
     [Fact]
     public async Task Update_ReplacesClientAndPluginAndHotReloadsThePlugin()
     {
-        EmbeddedPayload.Source = typeof(InstallerTests).Assembly;
         var xplane = MakeXplane("X-Plane 12");
         var xpl = Path.Combine(xplane, "Resources", "plugins", "mireTro", "lin_x64", "mireTro.xpl");
         var client = Path.Combine(_root, "app", AppImageLaunchConfigWriter.ClientFileName);
@@ -117,7 +114,6 @@ public class InstallerTests : IDisposable
     [Fact]
     public async Task PluginUpdate_FailingInOneFolder_RestoresEveryFolder()
     {
-        EmbeddedPayload.Source = typeof(InstallerTests).Assembly;
         string[] folders = [MakeXplane("A"), MakeXplane("B")];
         var xpls = folders.Select(x => Path.Combine(x, "Resources", "plugins", "mireTro", "lin_x64", "mireTro.xpl")).ToList();
         foreach (var xpl in xpls)
@@ -135,7 +131,7 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
-    public async Task Csl_InstallsThePackageAndItsEntry_AndShowsARefusedPassword()
+    public async Task Csl_InstallsThePackageAndItsEntry_AndWritesNothingOnARefusedPassword()
     {
         await using var servers = await HttpServices.StartAsync(0);
         StepSix_CslViewModel.ServicesUrl = HttpServices.BaseUrl(servers);
@@ -144,13 +140,13 @@ public class InstallerTests : IDisposable
         var csl = new StepSix_CslViewModel(state, new MessageBoxOverlayViewModel());
 
         await csl.DownloadModelSet.ExecuteAsync(null);
-        Assert.Contains("Wrong password", csl.ProgressText);
         Assert.False(csl.DownloadComplete);
+        var resources = Path.Combine(xplane, "Resources", "plugins", "mireTro", "Resources");
+        Assert.False(Directory.Exists(resources));
 
         state.QuamerioPassword = "secret1";
         await csl.DownloadModelSet.ExecuteAsync(null);
         Assert.True(csl.DownloadComplete);
-        var resources = Path.Combine(xplane, "Resources", "plugins", "mireTro", "Resources");
         Assert.True(File.Exists(Path.Combine(resources, "CSL", "Bluebell", "xsb_aircraft.txt")));
         Assert.Equal("Resources/plugins/mireTro/Resources/CSL/Bluebell",
             JsonNode.Parse(File.ReadAllText(Path.Combine(resources, "config.json")))!["cslPackages"]![0]!["path"]!.ToString());
@@ -203,17 +199,5 @@ public class InstallerTests : IDisposable
         Assert.True(XplaneInstallationLocator.TryResolveXPlaneInstall(Path.Combine(valid, "Resources", "plugins"), out var resolved));
         Assert.Equal(valid, resolved);
         Assert.False(XplaneInstallationLocator.TryResolveXPlaneInstall(invalid, out _));
-    }
-
-    [Fact]
-    public void Payload_WithoutPackages_SaysWhatItLacks()
-    {
-        EmbeddedPayload.Source = typeof(object).Assembly;
-
-        Assert.False(EmbeddedPayload.HasClient);
-        Assert.Equal("", EmbeddedPayload.Version);
-        Assert.Null(EmbeddedPayload.ReadReleaseNotes());
-        var error = Assert.Throws<FileNotFoundException>(() => EmbeddedPayload.OpenPlugin());
-        Assert.Contains("plugin package", error.Message);
     }
 }

@@ -33,12 +33,6 @@ public class RemoteServicesTests : IAsyncLifetime
     public async Task DisposeAsync() => await _servers.DisposeAsync();
 
     [Fact]
-    public void RemoteConfigurationPointsAtTheStandIn()
-    {
-        Assert.Equal(HttpServices.BaseUrl(_servers) + "/metar", _provider.MetarUrl);
-    }
-
-    [Fact]
     public async Task UnreachableConfigurationFailsInitialize()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

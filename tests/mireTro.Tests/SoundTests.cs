@@ -1,9 +1,12 @@
 using System.Runtime.InteropServices;
+using Microsoft.Extensions.DependencyInjection;
 using Quamerio.Miretro.Config;
 using Quamerio.Miretro.Events;
 using Quamerio.Miretro.Events.EventBus;
 using Quamerio.Miretro.Io;
+using Quamerio.Miretro.Networking;
 using Quamerio.Miretro.Sounds;
+using Servers;
 
 namespace mireTro.Tests;
 
@@ -34,6 +37,32 @@ public class SoundTests
         Thread.Sleep(1000);
         Assert.True(new FileInfo(file).Length > played);
         Assert.All(Samples(file, played), s => Assert.Equal(0f, s));
+    }
+
+    [Fact]
+    public async Task DisconnectAlertPlaysWhenTheConnectionIsLostNotOnTheUsersDisconnect()
+    {
+        var playback = Directory.CreateTempSubdirectory("sounds-").FullName;
+        setenv("MINIAUDIO_PLAYBACK_DIR", playback, 1);
+        PathProvider.SetAppDataPath(AppContext.BaseDirectory);
+        await using var servers = await HttpServices.StartAsync(0);
+        var provider = new AppConfigurationProvider(new Downloader()) { ConfigurationUrl = HttpServices.BaseUrl(servers) + "/configuration.json" };
+        await provider.Initialize();
+        var config = new MiretroConfig { UserId = "1000001", PasswordDecrypted = "secret1", NotificationSoundsAudioDeviceId = "standin-speakers", AlertDisconnected = true };
+        using var network = new NetworkManager(provider, config, new AuthTokenManager(provider, config), new ClientAuth());
+        using var sounds = new SoundManager(config);
+        var file = Path.Combine(playback, "standin-speakers.f32");
+
+        await network.Connect("AB12", "B738", null, false);
+        await SimulatorLinkTests.WaitUntil(() => network.IsConnected);
+        network.Disconnect();
+        Thread.Sleep(1500);
+        Assert.All(Samples(file, 0), s => Assert.Equal(0f, s));
+
+        await network.Connect("AB12", "B738", null, false);
+        await SimulatorLinkTests.WaitUntil(() => network.IsConnected);
+        servers.Services.GetRequiredService<NetworkServer>().Dispose();
+        await SimulatorLinkTests.WaitUntil(() => Samples(file, 0).Any(s => s != 0));
     }
 
     private static float[] Samples(string file, long from) =>

@@ -13,4 +13,4 @@ public record QuamerioStatus(
     string MetarUrl,
     string AuthUrl,
     string NetworkServer,
-    string VoiceUrl);
+    string? VoiceUrl = null);

@@ -28,7 +28,7 @@ public class AppConfigurationProvider : IAppConfigurationProvider
 
     public string NetworkServer => Configuration.Status.NetworkServer;
 
-    public string VoiceUrl => Configuration.Status.VoiceUrl;
+    public string? VoiceUrl => Configuration.Status.VoiceUrl;
 
     private AppConfiguration Configuration =>
         _configuration ?? throw new InvalidOperationException("The app configuration has not been loaded.");

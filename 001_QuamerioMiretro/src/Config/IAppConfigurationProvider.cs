@@ -22,9 +22,9 @@ public interface IAppConfigurationProvider
     string NetworkServer { get; }
 
     /// <summary>
-    /// The voice API that the voice SDK connects to.
+    /// The voice API that the voice SDK connects to; null when the configuration names none.
     /// </summary>
-    string VoiceUrl { get; }
+    string? VoiceUrl { get; }
 
     /// <summary>
     /// Loads the remote configuration; throws when it cannot be read.

@@ -1,4 +1,3 @@
-using System.CodeDom.Compiler;
 using System.Diagnostics;
 using Jab;
 using Microsoft.Extensions.Logging;
@@ -31,7 +30,6 @@ namespace Quamerio.Miretro.Container
     // The resolution code Jab would generate from the attributes in ServiceProvider.cs, written by
     // hand because the generator is not available. Each registration adds its interface, and a
     // field plus getter for a singleton; every disposable it creates is disposed with the container.
-    [GeneratedCode("Jab", null)]
     partial class ServiceProvider : IDisposable,
         IServiceProvider<ILoggerFactory>,
         IServiceProvider<IMiretroConfig>,

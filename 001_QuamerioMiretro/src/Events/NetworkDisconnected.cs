@@ -1,6 +1,6 @@
 namespace Quamerio.Miretro.Events;
 
 /// <summary>
-/// Carries no data; the network session has ended.
+/// The network session has ended; ConnectionLost is set when the user did not end it.
 /// </summary>
-public record NetworkDisconnected;
+public record NetworkDisconnected(bool ConnectionLost);

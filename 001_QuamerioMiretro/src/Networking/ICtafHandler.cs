@@ -1,7 +1,7 @@
 namespace Quamerio.Miretro.Networking;
 
 /// <summary>
-/// Works from events alone; nothing calls it.
+/// Registered in the container; nothing calls it.
 /// </summary>
 public interface ICtafHandler
 {

@@ -132,7 +132,7 @@ public partial class NetworkManager : INetworkManager, IDisposable
             EventBus.Instance.Notify("The connection to the network server was lost.", MessageType.Error, true);
         EventBus.Instance.Publish(new NetworkConnectionStateChanged(NetworkConnectionStatus.Disconnected));
         if (wasConnected)
-            EventBus.Instance.Publish(new NetworkDisconnected());
+            EventBus.Instance.Publish(new NetworkDisconnected(!_closeExpected));
     }
 
     private void OnPacketReceived(Packet packet)

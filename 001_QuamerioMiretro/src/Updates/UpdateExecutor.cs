@@ -44,8 +44,7 @@ public class UpdateExecutor : IUpdateExecutor
         var channel = _miretroConfig.ReleaseChannel == UpdateChannel.Beta ? "beta" : "stable";
         var manifestUrl = _appConfigurationProvider.ConfigurationUrl;
         // ProcessPath can be null; the empty fallback makes the --app-path argument be left out.
-        // A running AppImage's own path is in APPIMAGE (ProcessPath is inside its mount).
-        var appPath = Environment.GetEnvironmentVariable("APPIMAGE") ?? Environment.ProcessPath ?? string.Empty;
+        var appPath = Environment.ProcessPath ?? string.Empty;
         var launchArgs = $"--update --channel {channel}";
         // Paths are quoted so spaces in the install folder survive argument splitting.
         if (!string.IsNullOrWhiteSpace(appPath)) launchArgs += $" --app-path \"{appPath}\"";

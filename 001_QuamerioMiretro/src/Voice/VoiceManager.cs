@@ -80,7 +80,7 @@ public class VoiceManager : IVoiceManager, IDisposable
         _miretroConfig = miretroConfig;
         _networkManager = networkManager;
         _xplaneAdapter = xplaneAdapter;
-        _serverUrlOverride = AppRuntimeOptions.UseDownstairsGeekServers ? "https://mirolor.altservers.example" : null;
+        _serverUrlOverride = AppRuntimeOptions.UseDownstairsGeekServers ? "https://mirolor.ralvemex.com" : null;
         var ilp = loggerFactory;
 
         _networkConnectedHandler = EventBus.Instance.Subscribe<NetworkConnected>(HandleNetworkConnected);
@@ -95,7 +95,7 @@ public class VoiceManager : IVoiceManager, IDisposable
         var version = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyInformationalVersionAttribute>();
         var appIdentifyingString = $"{productName} {version?.InformationalVersion}";
 
-        var mirolorClient = new MirolorClient(appIdentifyingString, ClientType.Pilot, _serverUrlOverride ?? appConfigurationProvider.VoiceUrl, ilp);
+        var mirolorClient = new MirolorClient(appIdentifyingString, ClientType.Pilot, _serverUrlOverride ?? appConfigurationProvider.VoiceUrl ?? "https://voice1.quamerio.net", ilp);
 
         _mirolorClient = mirolorClient;
         _mirolorClient.BackendsChanged += OnBackendsChanged;

@@ -1,5 +1,3 @@
-using System.Reflection;
-
 namespace mireTro.Installer.Io;
 
 /// <summary>
@@ -13,11 +11,6 @@ public static class EmbeddedPayload
     private const string Prefix = "mireTro.Installer.Payload.";
     private const string ClientResource = Prefix + "client";
     private const string PluginResource = Prefix + "plugin.zip";
-
-    /// <summary>
-    /// The assembly the payload is read from; the installer's own unless a test points it elsewhere.
-    /// </summary>
-    internal static Assembly Source { get; set; } = typeof(EmbeddedPayload).Assembly;
 
     public static string Version => ReadText(Prefix + "version.txt")?.Trim() ?? string.Empty;
 
@@ -56,15 +49,15 @@ public static class EmbeddedPayload
         progress.Report(100);
     }
 
-    private static bool Exists(string name) => Source.GetManifestResourceInfo(name) != null;
+    private static bool Exists(string name) => typeof(EmbeddedPayload).Assembly.GetManifestResourceInfo(name) != null;
 
     private static Stream Open(string name, string description)
-        => Source.GetManifestResourceStream(name)
+        => typeof(EmbeddedPayload).Assembly.GetManifestResourceStream(name)
            ?? throw new FileNotFoundException($"This installer does not contain the {description}.", name);
 
     private static string? ReadText(string name)
     {
-        using var stream = Source.GetManifestResourceStream(name);
+        using var stream = typeof(EmbeddedPayload).Assembly.GetManifestResourceStream(name);
         if (stream is null)
             return null;
         using var reader = new StreamReader(stream);

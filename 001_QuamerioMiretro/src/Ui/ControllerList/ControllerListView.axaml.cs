@@ -4,6 +4,9 @@ namespace Quamerio.Miretro.Ui.ControllerList;
 
 public partial class ControllerListView : UserControl
 {
+	// The XAML compiler needs a public parameterless constructor where the root sets x:CompileBindings.
+	public ControllerListView() => InitializeComponent();
+
 	/// <summary>
 	/// The view model is injected rather than built here; DataContext must match the
 	/// compiled-binding type ControllerListViewModel.

@@ -6,6 +6,9 @@ namespace Quamerio.Miretro.Ui.Startup
 {
     public partial class StartupWindow : Window
     {
+        // The XAML compiler needs a public parameterless constructor where the root sets x:CompileBindings.
+        public StartupWindow() => InitializeComponent();
+
         /// <summary>
         /// Takes the view model from the caller; it is never disposed here, so the caller must
         /// dispose it.

@@ -25,6 +25,9 @@ public partial class MainWindow : Window
     /// </summary>
     private bool _shutdownRequested;
 
+    // The XAML compiler needs a public parameterless constructor where the root sets x:CompileBindings.
+    public MainWindow() => InitializeComponent();
+
     public MainWindow(
         MainWindowViewModel viewModel,
         ControllerListView controllerListView,

@@ -202,8 +202,7 @@ namespace mireTro.Installer.ViewModels.Installer.Steps
             {
                 Log.Error(ex, "CSL package download failed");
                 Progress = 0;
-                // Shown in the step's status line, so a refused password or download is seen.
-                ProgressText = ex.Message;
+                ProgressText = "";
                 IsDownloading = false;
             }
             finally
