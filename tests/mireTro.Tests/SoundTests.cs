@@ -20,12 +20,9 @@ public class SoundTests
     [Fact]
     public async Task PrivateMessagePlaysItsSoundOnlyWhileItsAlertIsOn()
     {
-        var playback = Directory.CreateTempSubdirectory("sounds-").FullName;
-        setenv("MINIAUDIO_PLAYBACK_DIR", playback, 1);
-        PathProvider.SetAppDataPath(AppContext.BaseDirectory);
+        var file = SpeakersPlaybackFile();
         var config = new MiretroConfig { NotificationSoundsAudioDeviceId = "standin-speakers", AlertPrivateMessage = true };
         using var sounds = new SoundManager(config);
-        var file = Path.Combine(playback, "standin-speakers.f32");
 
         EventBus.Instance.Publish(new PrivateMessageReceived("EDDF_TWR", "hello"));
         await SimulatorLinkTests.WaitUntil(() => Samples(file, 0).Any(s => s != 0));
@@ -42,16 +39,13 @@ public class SoundTests
     [Fact]
     public async Task DisconnectAlertPlaysWhenTheConnectionIsLostNotOnTheUsersDisconnect()
     {
-        var playback = Directory.CreateTempSubdirectory("sounds-").FullName;
-        setenv("MINIAUDIO_PLAYBACK_DIR", playback, 1);
-        PathProvider.SetAppDataPath(AppContext.BaseDirectory);
+        var file = SpeakersPlaybackFile();
         await using var servers = await HttpServices.StartAsync(0);
         var provider = new AppConfigurationProvider(new Downloader()) { ConfigurationUrl = HttpServices.BaseUrl(servers) + "/configuration.json" };
         await provider.Initialize();
         var config = new MiretroConfig { UserId = "1000001", PasswordDecrypted = "secret1", NotificationSoundsAudioDeviceId = "standin-speakers", AlertDisconnected = true };
         using var network = new NetworkManager(provider, config, new AuthTokenManager(provider, config), new ClientAuth());
         using var sounds = new SoundManager(config);
-        var file = Path.Combine(playback, "standin-speakers.f32");
 
         await network.Connect("AB12", "B738", null, false);
         await SimulatorLinkTests.WaitUntil(() => network.IsConnected);
@@ -63,6 +57,17 @@ public class SoundTests
         await SimulatorLinkTests.WaitUntil(() => network.IsConnected);
         servers.Services.GetRequiredService<NetworkServer>().Dispose();
         await SimulatorLinkTests.WaitUntil(() => Samples(file, 0).Any(s => s != 0));
+    }
+
+    /// <summary>
+    /// A new playback folder for the audio stand-in; returns the file the Stand-in Speakers write.
+    /// </summary>
+    private static string SpeakersPlaybackFile()
+    {
+        var playback = Directory.CreateTempSubdirectory("sounds-").FullName;
+        setenv("MINIAUDIO_PLAYBACK_DIR", playback, 1);
+        PathProvider.SetAppDataPath(AppContext.BaseDirectory);
+        return Path.Combine(playback, "standin-speakers.f32");
     }
 
     private static float[] Samples(string file, long from) =>
