@@ -37,7 +37,7 @@ public class SoundTests
     }
 
     [Fact]
-    public async Task DisconnectAlertPlaysWhenTheConnectionIsLostNotOnTheUsersDisconnect()
+    public async Task DisconnectAlertPlaysWhenTheServerEndsTheSessionNotOnTheUsersDisconnect()
     {
         var file = SpeakersPlaybackFile();
         await using var servers = await HttpServices.StartAsync(0);
@@ -53,10 +53,18 @@ public class SoundTests
         Thread.Sleep(1500);
         Assert.All(Samples(file, 0), s => Assert.Equal(0f, s));
 
+        var server = servers.Services.GetRequiredService<NetworkServer>();
         await network.Connect("AB12", "B738", null, false);
         await SimulatorLinkTests.WaitUntil(() => network.IsConnected);
-        servers.Services.GetRequiredService<NetworkServer>().Dispose();
+        server.Command("kill AB12 Test");
         await SimulatorLinkTests.WaitUntil(() => Samples(file, 0).Any(s => s != 0));
+
+        Thread.Sleep(1500);
+        var played = new FileInfo(file).Length;
+        await network.Connect("AB12", "B738", null, false);
+        await SimulatorLinkTests.WaitUntil(() => network.IsConnected);
+        server.Dispose();
+        await SimulatorLinkTests.WaitUntil(() => Samples(file, played).Any(s => s != 0));
     }
 
     /// <summary>

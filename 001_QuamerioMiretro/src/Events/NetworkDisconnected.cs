@@ -1,6 +1,7 @@
 namespace Quamerio.Miretro.Events;
 
 /// <summary>
-/// The network session has ended; ConnectionLost is set when the user did not end it.
+/// The network session has ended; Unintentional is set when the user's Disconnect did not end it
+/// (a lost connection or the server's kill).
 /// </summary>
-public record NetworkDisconnected(bool ConnectionLost);
+public record NetworkDisconnected(bool Unintentional);

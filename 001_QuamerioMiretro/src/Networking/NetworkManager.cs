@@ -32,6 +32,7 @@ public partial class NetworkManager : INetworkManager, IDisposable
     private NetworkConnection? _connection;
     private NetworkConnectionStatus _status = NetworkConnectionStatus.Disconnected;
     private bool _closeExpected;
+    private bool _disconnectRequested;
     private string? _selcal;
     private string _mode = "P";
 
@@ -81,7 +82,7 @@ public partial class NetworkManager : INetworkManager, IDisposable
         Callsign = callsign;
         _selcal = string.IsNullOrWhiteSpace(selcal) ? null : selcal.Trim().ToUpperInvariant();
         _mode = mode;
-        _closeExpected = false;
+        _closeExpected = _disconnectRequested = false;
         try
         {
             var token = await _authTokenManager.GetAuthToken();
@@ -106,7 +107,7 @@ public partial class NetworkManager : INetworkManager, IDisposable
 
     public void Disconnect()
     {
-        _closeExpected = true;
+        _closeExpected = _disconnectRequested = true;
         _connection?.Send(new Packet(PacketType.Quit));
         _connection?.Dispose();
     }
@@ -132,7 +133,7 @@ public partial class NetworkManager : INetworkManager, IDisposable
             EventBus.Instance.Notify("The connection to the network server was lost.", MessageType.Error, true);
         EventBus.Instance.Publish(new NetworkConnectionStateChanged(NetworkConnectionStatus.Disconnected));
         if (wasConnected)
-            EventBus.Instance.Publish(new NetworkDisconnected(!_closeExpected));
+            EventBus.Instance.Publish(new NetworkDisconnected(!_disconnectRequested));
     }
 
     private void OnPacketReceived(Packet packet)

@@ -36,7 +36,7 @@ namespace Quamerio.Miretro.Sounds
             _subscriptions.Add(bus.Subscribe<IncomingRadioMessageReceived>(OnRadioMessageReceived));
             _subscriptions.Add(bus.Subscribe<BroadcastMessageReceived>(_ => PlayIf(_miretroConfig.AlertNetworkBroadcast, SoundEvent.Broadcast)));
             _subscriptions.Add(bus.Subscribe<SelcalAlertReceived>(_ => PlayIf(_miretroConfig.AlertSelcalNotification, SoundEvent.Selcal)));
-            _subscriptions.Add(bus.Subscribe<NetworkDisconnected>(e => PlayIf(e.ConnectionLost && _miretroConfig.AlertDisconnected, SoundEvent.Alert)));
+            _subscriptions.Add(bus.Subscribe<NetworkDisconnected>(e => PlayIf(e.Unintentional && _miretroConfig.AlertDisconnected, SoundEvent.Alert)));
         }
 
         /// <summary>
