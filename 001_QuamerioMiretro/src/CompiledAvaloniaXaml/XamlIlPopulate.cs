@@ -131,12 +131,13 @@ namespace Quamerio.Miretro.Ui.Themes
             cont.IntermediateRoot = resources;
             #pragma warning disable 612, 618
             var expr0 = resources;
+            cont.PushParent(expr0);
             var property0 = expr0 as global::Avalonia.Controls.ResourceDictionary;
             if (property0 != null)
             {
-                // Four entries follow, one per button variant. Unlike the other populate methods,
-                // no parent is pushed on the context here, so the deferred button themes see no
-                // intermediate parent when they are built.
+                // Four entries follow, one per button variant. As in the other populate methods,
+                // the dictionary is pushed as parent on the context, so the deferred button themes
+                // can resolve sibling resources when they are built.
                 property0.EnsureCapacity(property0.Count + 4);
             }
             expr0.AddDeferred("Gray", global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<object>((nint)(delegate* managed<global::System.IServiceProvider, object>)&XamlClosure_9.Build_1, cont));
@@ -144,6 +145,7 @@ namespace Quamerio.Miretro.Ui.Themes
             expr0.AddDeferred("Dark", global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<object>((nint)(delegate* managed<global::System.IServiceProvider, object>)&XamlClosure_9.Build_7, cont));
             expr0.AddDeferred("Standard", global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<object>((nint)(delegate* managed<global::System.IServiceProvider, object>)&XamlClosure_9.Build_10, cont));
             #pragma warning restore 612, 618
+            cont.PopParent();
             if ((object)expr0 is global::Avalonia.StyledElement styled)
             {
                 global::Avalonia.Controls.NameScope.SetNameScope(styled, cont.AvaloniaNameScope);
