@@ -72,8 +72,10 @@ public class ConnectDialogTests : IAsyncLifetime
         Assert.True(dialog.IsVisible);
         Assert.Null(config.RecentConnection);
 
-        // Accepting it, and that it differs from the simulator's Cessna, connects.
+        // Accepting it, and that it differs from the simulator's Cessna, connects, with the
+        // callsign as validated: trimmed.
         answer = true;
+        dialog.Callsign = " AB12 ";
         await dialog.ConnectCommand.ExecuteAsync(null);
         Assert.Equal(["INVALID TYPE CODE", "INVALID TYPE CODE", "TYPE CODE MISMATCH"], _asked);
         Assert.Equal("AB12", config.RecentConnection?.Callsign);

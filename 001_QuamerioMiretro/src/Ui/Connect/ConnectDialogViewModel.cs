@@ -293,15 +293,16 @@ public partial class ConnectDialogViewModel : ObservableViewModelBase, IDisposab
 
         // The recent connection is saved before connecting, so it is restored on the next start
         // even if the connect fails.
-        ConnectInfo connectInfo = new(Callsign, TypeCode, SelCal ?? "", ObserverMode, false);
+        string? callsign = Callsign?.Trim();
+        ConnectInfo connectInfo = new(callsign, TypeCode, SelCal ?? "", ObserverMode, false);
 
         _miretroConfig.RecentConnection = connectInfo;
         _miretroConfig.SaveConfig();
 
         IsVisible = false;
 
-        // The untrimmed Callsign is sent, not the trimmed value that was validated.
-        await _networkManager.Connect(Callsign, TypeCode, SelCal, ObserverMode);
+        // The trimmed callsign is sent, the same value that was validated.
+        await _networkManager.Connect(callsign, TypeCode, SelCal, ObserverMode);
     }
 
     private bool ValidateCallsign()
