@@ -110,8 +110,11 @@ public class WindowLocationService : IWindowLocationService
             window.Width = width;
             window.Height = height;
             window.WindowState = WindowState.Normal;
-            _miretroConfig.MainWindowPosition = new WindowPosition(x, y, width, height, false);
-            _miretroConfig.SaveConfig();
+            if (window.GetType() == typeof(MainWindow))
+            {
+                _miretroConfig.MainWindowPosition = new WindowPosition(x, y, width, height, false);
+                _miretroConfig.SaveConfig();
+            }
             return;
         }
 
