@@ -342,6 +342,13 @@ namespace Quamerio.Miretro.Ui.Settings
         /// </summary>
         private void OnVuLevelChanged(object? sender, double level)
         {
+            // Marshal to UI thread since this comes from audio processing thread
+            if (!Dispatcher.UIThread.CheckAccess())
+            {
+                Dispatcher.UIThread.Post(() => OnVuLevelChanged(sender, level));
+                return;
+            }
+
             VuLevel = level * 100.0; // Convert to percentage (0.0-1.0 -> 0-100)
         }
 
