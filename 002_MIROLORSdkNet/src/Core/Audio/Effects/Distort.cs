@@ -589,7 +589,7 @@ public sealed class Distort
             (hz / sampleRate) * fftSize;
 
         // These are the gain breakpoints for the voice band, roughly 300 to 3000 Hz. The points
-        // near 48000 mirror the same curve onto the negative-frequency bins. The Y values are
+        // near the sample rate mirror the same curve onto the negative-frequency bins. The Y values are
         // multiplied by fftSize and then divided out again below, so the peak gain is 1.6.
         var pts = new[]
         {
@@ -599,12 +599,12 @@ public sealed class Distort
             (Slot(1700.0, fftSize, sampleRate), 1.6 * fftSize         ),
             (Slot(3000.0, fftSize, sampleRate), 1.0 * fftSize         ),
             (Slot(3500.0, fftSize, sampleRate), 0.0                   ),
-            (Slot(44500.0, fftSize, sampleRate), 0.0                  ),
-            (Slot(45000.0, fftSize, sampleRate), 1.0 * fftSize        ),
-            (Slot(46300.0, fftSize, sampleRate), 1.6 * fftSize        ),
-            (Slot(47700.0, fftSize, sampleRate), 1.4 * fftSize        ),
-            (Slot(47760.0, fftSize, sampleRate), 0.0                  ),
-            (Slot(48000.0, fftSize, sampleRate), 0.0                  )
+            (Slot(sampleRate - 3500.0, fftSize, sampleRate), 0.0                  ),
+            (Slot(sampleRate - 3000.0, fftSize, sampleRate), 1.0 * fftSize        ),
+            (Slot(sampleRate - 1700.0, fftSize, sampleRate), 1.6 * fftSize        ),
+            (Slot(sampleRate -  300.0, fftSize, sampleRate), 1.4 * fftSize        ),
+            (Slot(sampleRate -  240.0, fftSize, sampleRate), 0.0                  ),
+            (Slot(sampleRate -    0.0, fftSize, sampleRate), 0.0                  )
         };
 
         for (int i = 0; i < fftSize; i++)
