@@ -49,11 +49,11 @@ internal class RecordedSampleSource : ISampleSource
             // buffer is filled only up to 960.
             var copyLength = Math.Min(960 - numCopied, sampleLength - _curPosition);
 
-            // With an empty array and looping on, copyLength stays 0 and this loop never ends.
+            // With an empty array, copyLength stays 0, so the loop stops after a single pass.
             _samples.AsSpan(_curPosition, copyLength).CopyTo(bufferOut[numCopied..]);
             _curPosition += copyLength;
             numCopied += copyLength;
-        } while (_loop && numCopied < 960);
+        } while (_loop && sampleLength > 0 && numCopied < 960);
 
         if (numCopied < 960)
         {
