@@ -91,7 +91,7 @@ internal static class WavFileReader
 
             if (dataChunkID != "data")
             {
-                reader.ReadBytes(dataSize);
+                reader.ReadBytes(dataSize + (dataSize & 1));
             }
         } while (dataChunkID != "data" && stream.Position < stream.Length);
 
