@@ -88,5 +88,13 @@ public class ChannelTests
         Assert.Equal(ReceiveOutcome.Overflow, test.Received(100));
         Assert.Equal(ReceiveOutcome.Before, test.Received(4));
         Assert.Equal(ReceiveOutcome.OK, test.Received(101));
+
+        // The first sequence comes last, after the whole window: the window moves past all of
+        // them, so the last one again is still a repeat.
+        var late = new SequenceTest(0, 10);
+        for (ulong sequence = 1; sequence <= 10; sequence++)
+            Assert.Equal(ReceiveOutcome.OK, late.Received(sequence));
+        Assert.Equal(ReceiveOutcome.OK, late.Received(0));
+        Assert.Equal(ReceiveOutcome.Before, late.Received(10));
     }
 }

@@ -66,7 +66,7 @@ namespace MIROLOR.Sdk.Net.Core.Networking
 
             if (inverted == 0)
             {
-                trailingOnes = 64; // all bits set, could shift more than 64
+                trailingOnes = 64 + 1; // all bits set, could shift more than 64
             }
             else
             {
@@ -75,10 +75,10 @@ namespace MIROLOR.Sdk.Net.Core.Networking
                 trailingOnes = BitOperations.TrailingZeroCount(inverted) + 1;
             }
 
-            // The step is capped at the window size, so one call never moves past the window.
-            trailingOnes = Math.Min(trailingOnes, _window);
+            // The step is capped at one more than the window size, so one call never moves past the window.
+            trailingOnes = Math.Min(trailingOnes, _window + 1);
             _min += (ulong)trailingOnes;
-            _bitfield >>= trailingOnes;
+            _bitfield = trailingOnes >= 64 ? 0 : _bitfield >> trailingOnes;
         }
 
         /// <summary>
