@@ -96,7 +96,7 @@ internal sealed class RemoteVoiceSource : IDisposable
         bool lastPacketReceived;
         bool usePLC = false;
 
-        using (_lock.EnterScope())
+        using var scope = _lock.EnterScope();
         {
             // Always try to get the next packet from the buffer
             _jitterBuffer.TryGetNext(out opusFrame, out opusFrameSize, out sequenceCounter);
@@ -234,15 +234,14 @@ internal sealed class RemoteVoiceSource : IDisposable
         using (_lock.EnterScope())
         {
             _jitterBuffer.Clear();
+            // These fields are reset under the same lock that GetAudioFrame holds while decoding.
+            _isActive = false;
+            _lastPacketReceived = false;
+            _consecutiveSilentFrames = 0;
+            _hasDecodedAudio = false;
+            _decoder?.ResetState();
+            _agc.Reset();
         }
-        // These fields are reset outside the lock, so a Flush racing an Add can clear a flag the
-        // Add has just set.
-        _isActive = false;
-        _lastPacketReceived = false;
-        _consecutiveSilentFrames = 0;
-        _hasDecodedAudio = false;
-        _decoder?.ResetState();
-        _agc.Reset();
     }
 
     public void Dispose()
