@@ -32,6 +32,7 @@ public class MirolorClient : IDisposable
     private bool _ptt;
     private bool _wantPtt;
     private bool _txUpdatePending;
+    private readonly object _pttLock = new();
 
     private EventHandler<ApiServerConnectedEventArgs>? ApiServerConnected;
     private EventHandler<ApiServerDisconnectedEventArgs>? ApiServerDisconnected;
@@ -364,40 +365,43 @@ public class MirolorClient : IDisposable
     /// </summary>
     public void SetPtt(bool pttDown)
     {
-        // Pressing PTT while a transceiver update is still in flight does not open the gate. It
-        // records the wish, pushes a fresh update and returns, and UnguardPtt opens the gate once
-        // an update reports success.
-        if (pttDown)
+        lock (_pttLock)
         {
-            _wantPtt = true;
-            if (_txUpdatePending)
+            // Pressing PTT while a transceiver update is still in flight does not open the gate. It
+            // records the wish, pushes a fresh update and returns, and UnguardPtt opens the gate once
+            // an update reports success.
+            if (pttDown)
             {
-                _logger.LogDebug("Wanted an open PTT mid-update, guarding");
-                TriggerTransceiverUpdate();
-                return;
+                _wantPtt = true;
+                if (_txUpdatePending)
+                {
+                    _logger.LogDebug("Wanted an open PTT mid-update, guarding");
+                    TriggerTransceiverUpdate();
+                    return;
+                }
             }
-        }
-        else
-        {
-            _wantPtt = false;
-        }
+            else
+            {
+                _wantPtt = false;
+            }
 
-        // Repeated presses or releases in the same state are ignored here, so SetPtt on the radio
-        // stack and PttStateChanged fire only on a real change.
-        if (_wantPtt == _ptt) return;
+            // Repeated presses or releases in the same state are ignored here, so SetPtt on the radio
+            // stack and PttStateChanged fire only on a real change.
+            if (_wantPtt == _ptt) return;
 
-        _ptt = _wantPtt;
-        _radioStack.SetPtt(_ptt);
+            _ptt = _wantPtt;
+            _radioStack.SetPtt(_ptt);
 
-        if (_ptt)
-        {
-            _logger.LogDebug("Opened PTT");
-            PttStateChanged?.Invoke(this, new PttStateChangedEventArgs(true));
-        }
-        else if (!_wantPtt)
-        {
-            _logger.LogDebug("Closed PTT");
-            PttStateChanged?.Invoke(this, new PttStateChangedEventArgs(false));
+            if (_ptt)
+            {
+                _logger.LogDebug("Opened PTT");
+                PttStateChanged?.Invoke(this, new PttStateChangedEventArgs(true));
+            }
+            else if (!_wantPtt)
+            {
+                _logger.LogDebug("Closed PTT");
+                PttStateChanged?.Invoke(this, new PttStateChangedEventArgs(false));
+            }
         }
     }
 
@@ -659,12 +663,15 @@ public class MirolorClient : IDisposable
     /// </summary>
     private void UnguardPtt()
     {
-        if (_wantPtt && !_ptt)
+        lock (_pttLock)
         {
-            _logger.LogDebug("PTT was guarded, checking");
-            _ptt = true;
-            _radioStack.SetPtt(true);
-            PttStateChanged?.Invoke(this, new PttStateChangedEventArgs(true));
+            if (_wantPtt && !_ptt)
+            {
+                _logger.LogDebug("PTT was guarded, checking");
+                _ptt = true;
+                _radioStack.SetPtt(true);
+                PttStateChanged?.Invoke(this, new PttStateChangedEventArgs(true));
+            }
         }
     }
 
