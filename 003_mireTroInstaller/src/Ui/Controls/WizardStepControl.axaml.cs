@@ -29,9 +29,11 @@ public partial class WizardStepControl : UserControl
 
     static WizardStepControl()
     {
-        StepStateProperty.Changed.AddClassHandler<WizardStepControl>((control, _) =>
+        StepStateProperty.Changed.AddClassHandler<WizardStepControl>((control, e) =>
         {
             // Pseudo-class is the enum name, e.g. Completed gives ":Completed".
+            if (e.OldValue is WizardStepState oldState)
+                control.PseudoClasses.Remove(oldState.ToString());
             control.PseudoClasses.Add(control.StepState.ToString());
         });
     }
