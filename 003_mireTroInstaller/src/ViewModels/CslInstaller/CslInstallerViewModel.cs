@@ -274,11 +274,12 @@ namespace mireTro.Installer.ViewModels.CslInstaller
 
         private void OnStepViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            // The download flag affects only Back, so Continue is refreshed only on IsValid
-            // changes.
+            // The download flag affects both Back and Continue; otherwise Continue is refreshed
+            // only on IsValid changes.
             if (e.PropertyName == nameof(StepSix_CslViewModel.IsDownloading))
             {
                 BackCommand.NotifyCanExecuteChanged();
+                ContinueCommand.NotifyCanExecuteChanged();
                 return;
             }
 
