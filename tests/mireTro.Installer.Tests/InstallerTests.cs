@@ -137,9 +137,15 @@ public class InstallerTests : IDisposable
         StepSix_CslViewModel.ServicesUrl = HttpServices.BaseUrl(servers);
         var xplane = MakeXplane("X-Plane 12");
         var state = new WizardStateService { XplaneInstances = [xplane], QuamerioCid = "1000001", QuamerioPassword = "wrong" };
-        var csl = new StepSix_CslViewModel(state, new MessageBoxOverlayViewModel());
+        var overlay = new MessageBoxOverlayViewModel();
+        var csl = new StepSix_CslViewModel(state, overlay);
 
-        await csl.DownloadModelSet.ExecuteAsync(null);
+        var refused = csl.DownloadModelSet.ExecuteAsync(null);
+        while (!refused.IsCompleted && !overlay.IsVisible)
+            await Task.Delay(20);
+        Assert.StartsWith("The CSL package could not be installed", overlay.Message);
+        overlay.OkCommand.Execute(null);
+        await refused;
         Assert.False(csl.DownloadComplete);
         var resources = Path.Combine(xplane, "Resources", "plugins", "mireTro", "Resources");
         Assert.False(Directory.Exists(resources));

@@ -204,6 +204,10 @@ namespace mireTro.Installer.ViewModels.Installer.Steps
                 Progress = 0;
                 ProgressText = "";
                 IsDownloading = false;
+                _messageBoxOverlay.Button = MessageBoxButton.Ok;
+                await _messageBoxOverlay.ShowAsync(
+                    "The CSL package could not be installed: " + ex.Message,
+                    "DOWNLOAD FAILED");
             }
             finally
             {
