@@ -213,6 +213,7 @@ public partial class InstallerViewModel : ObservableObject, IDisposable
         if (e.PropertyName == nameof(StepFour_InstallViewModel.IsInstalling) || e.PropertyName == nameof(StepSix_CslViewModel.IsDownloading))
         {
             BackCommand.NotifyCanExecuteChanged();
+            ContinueCommand.NotifyCanExecuteChanged();
         }
         // Update command states when validation state changes
         else if (e.PropertyName == nameof(IStepViewModel.IsValid))
