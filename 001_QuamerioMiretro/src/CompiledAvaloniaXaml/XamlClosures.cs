@@ -1,4 +1,4 @@
-// The theme builders XamlIlPopulate and gu hand to their deferred entries and that no file held.
+// The theme builders XamlIlPopulate and CompiledStyles hand to their deferred entries and that no file held.
 // Gray, Blue and Dark are the installer's buttons (its Buttons.axaml and compiled ey); Standard is
 // its white button (CheckBoxThemeBuilder.cs). The others derive from the Fluent theme with the
 // colours of the views that use them.
@@ -356,7 +356,7 @@ namespace Quamerio.Miretro.Ui.Themes
         }
     }
 
-    public partial class gu
+    public partial class CompiledStyles
     {
         /// <summary>ScrollViewerStyles.axaml: the thin scroll bars' thumb transforms.</summary>
         private partial class XamlClosure_13
@@ -378,7 +378,7 @@ namespace Quamerio.Miretro.Ui.Themes
             /// </summary>
             public static object Build_1(IServiceProvider param)
             {
-                var scope = new XamlIlContext.Context<Styles>(param, new object[] { hn.Singleton }, "avares://mireTro/Ui/Styles/ComboBox.axaml").AvaloniaNameScope;
+                var scope = new XamlIlContext.Context<Styles>(param, new object[] { ComboBoxNamespaceInfo.Singleton }, "avares://mireTro/Ui/Styles/ComboBox.axaml").AvaloniaNameScope;
                 var background = new Border { Name = "Background" };
                 TemplateBind(background, Border.BackgroundProperty, TemplatedControl.BackgroundProperty);
                 TemplateBind(background, Border.BorderBrushProperty, TemplatedControl.BorderBrushProperty);

@@ -12,7 +12,7 @@ using Avalonia.Styling;
 namespace Quamerio.Miretro.Ui.Themes
 {
     /// <summary>
-    /// Adds the dictionaries XamlIlPopulate fills and the styles gu builds to an application; App
+    /// Adds the dictionaries XamlIlPopulate fills and the styles CompiledStyles builds to an application; App
     /// calls it after loading its own XAML, so these keys join the ones App.axaml declares.
     /// </summary>
     public static class AppStyles
@@ -26,8 +26,8 @@ namespace Quamerio.Miretro.Ui.Themes
             merged.Add(XamlIlPopulate.PopulateToolbarButtonFactory(null!));
             merged.Add(XamlIlPopulate.PopulateScrollBarResourcesFactory(null!));
             merged.Add(XamlIlPopulate.PopulateMessagesAreaScrollViewerFactory(null!));
-            app.Styles.Add(gu.coa(null!));
-            app.Styles.Add(gu.coc(null!));
+            app.Styles.Add(CompiledStyles.PopulateScrollViewerStylesFactory(null!));
+            app.Styles.Add(CompiledStyles.PopulateComboBoxFactory(null!));
         }
     }
 
@@ -46,7 +46,7 @@ namespace Quamerio.Miretro.Ui.Themes
         /// <summary>
         /// The Setter.Value property, the target a markup extension in a setter's value sees.
         /// </summary>
-        public static IPropertyInfo cag() =>
+        public static IPropertyInfo SetterValueProperty() =>
             new ClrPropertyInfo("Value", o => ((Setter)o).Value, (o, v) => ((Setter)o).Value = v, typeof(object));
 
         /// <summary>
@@ -102,18 +102,18 @@ namespace Quamerio.Miretro.Ui.Themes
         internal partial class MessagesAreaScrollViewerNamespaceInfo : XamlNamespaceInfo { }
     }
 
-    public partial class gu
+    public partial class CompiledStyles
     {
         /// <summary>The namespace table of ScrollViewerStyles.axaml.</summary>
-        internal sealed class hp : XamlNamespaceInfo
+        internal sealed class ScrollViewerStylesNamespaceInfo : XamlNamespaceInfo
         {
-            public static readonly hp Singleton = new();
+            public static readonly ScrollViewerStylesNamespaceInfo Singleton = new();
         }
 
         /// <summary>The namespace table of ComboBox.axaml.</summary>
-        internal sealed class hn : XamlNamespaceInfo
+        internal sealed class ComboBoxNamespaceInfo : XamlNamespaceInfo
         {
-            public static readonly hn Singleton = new();
+            public static readonly ComboBoxNamespaceInfo Singleton = new();
         }
     }
 }

@@ -19,19 +19,19 @@ using Avalonia.Styling;
 namespace Quamerio.Miretro.Ui.Themes
 {
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public partial class gu
+    public partial class CompiledStyles
     {
-        public static unsafe void cnz(IServiceProvider a, Styles b)
+        public static unsafe void PopulateScrollViewerStyles(IServiceProvider serviceProvider, Styles styles)
         {
             // The URI names the source resource file that this context resolves relative resources
             // against; keep it in step with that file's path.
-            var context = new XamlIlContext.Context<Styles>(a, new object[] { hp.Singleton }, "avares://mireTro/Ui/Styles/ScrollViewerStyles.axaml");
-            context.RootObject = b;
-            context.IntermediateRoot = b;
+            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { ScrollViewerStylesNamespaceInfo.Singleton }, "avares://mireTro/Ui/Styles/ScrollViewerStyles.axaml");
+            context.RootObject = styles;
+            context.IntermediateRoot = styles;
             // PushParent and PopParent calls must pair in nesting order; markup extensions read
             // this parent stack to find their target, so an unpaired call would hand later
             // extensions the wrong parent.
-            context.PushParent(b);
+            context.PushParent(styles);
 
             var scrollViewerStyle = new Style();
             context.PushParent(scrollViewerStyle);
@@ -92,7 +92,7 @@ namespace Quamerio.Miretro.Ui.Themes
                 .Build());
             // The target property is set only for the duration of ProvideValue and cleared
             // straight after. A later extension must never see a stale target.
-            context.ProvideTargetProperty = XamlIlHelpers.cag();
+            context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
             opacitySetter.Value = pointerOverBinding.ProvideValue(context);
             context.ProvideTargetProperty = null;
             // This pops the opacity setter pushed above, returning the stack to the scroll bar
@@ -116,26 +116,26 @@ namespace Quamerio.Miretro.Ui.Themes
             scrollViewerStyle.Children.Add(scrollBarStyle);
 
             context.PopParent();
-            b.Add(scrollViewerStyle);
+            styles.Add(scrollViewerStyle);
             context.PopParent();
         }
 
         /// <summary>
         /// Each call builds a new Styles instance. Callers do not share one.
         /// </summary>
-        public static Styles coa(IServiceProvider a)
+        public static Styles PopulateScrollViewerStylesFactory(IServiceProvider serviceProvider)
         {
             Styles rv = new Styles();
-            cnz(a, rv);
+            PopulateScrollViewerStyles(serviceProvider, rv);
             return rv;
         }
 
-        public static unsafe void cob(IServiceProvider a, Styles b)
+        public static unsafe void PopulateComboBox(IServiceProvider serviceProvider, Styles styles)
         {
-            var context = new XamlIlContext.Context<Styles>(a, new object[] { hn.Singleton }, "avares://mireTro/Ui/Styles/ComboBox.axaml");
-            context.RootObject = b;
-            context.IntermediateRoot = b;
-            context.PushParent(b);
+            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { ComboBoxNamespaceInfo.Singleton }, "avares://mireTro/Ui/Styles/ComboBox.axaml");
+            context.RootObject = styles;
+            context.IntermediateRoot = styles;
+            context.PushParent(styles);
 
             var comboBoxStyle = new Style();
             context.PushParent(comboBoxStyle);
@@ -163,7 +163,7 @@ namespace Quamerio.Miretro.Ui.Themes
             // The font size is looked up as a dynamic resource, so it follows later changes to
             // ControlContentThemeFontSize rather than being fixed at load.
             var fontSizeResource = new DynamicResourceExtension("ControlContentThemeFontSize");
-            context.ProvideTargetProperty = XamlIlHelpers.cag();
+            context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
             fontSizeSetter.Value = fontSizeResource.ProvideValue(context);
             context.ProvideTargetProperty = null;
             context.PopParent();
@@ -296,14 +296,14 @@ namespace Quamerio.Miretro.Ui.Themes
             // Pop the ComboBox style before adding it to the root Styles; the final pop then
             // empties the stack pushed at entry.
             context.PopParent();
-            b.Add(comboBoxStyle);
+            styles.Add(comboBoxStyle);
             context.PopParent();
         }
 
-        public static Styles coc(IServiceProvider a)
+        public static Styles PopulateComboBoxFactory(IServiceProvider serviceProvider)
         {
             Styles rv = new Styles();
-            cob(a, rv);
+            PopulateComboBox(serviceProvider, rv);
             return rv;
         }
     }
