@@ -30,7 +30,7 @@ public class App : Application
         Dispatcher.UIThread.UnhandledException += UIThread_UnhandledException;
         AvaloniaXamlLoader.Load(this);
         // The Blue, CheckBox and DarkTextBox themes are built in code (Ui/Themes).
-        Ui.Themes.ey.AddThemes(Resources);
+        Ui.Themes.CompiledThemes.AddThemes(Resources);
     }
 
     public override void OnFrameworkInitializationCompleted()

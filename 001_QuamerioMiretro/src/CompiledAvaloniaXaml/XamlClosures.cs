@@ -1,5 +1,5 @@
 // The theme builders XamlIlPopulate and CompiledStyles hand to their deferred entries and that no file held.
-// Gray, Blue and Dark are the installer's buttons (its Buttons.axaml and compiled ey); Standard is
+// Gray, Blue and Dark are the installer's buttons (its Buttons.axaml, compiled into CompiledThemes); Standard is
 // its white button (CheckBoxThemeBuilder.cs). The others derive from the Fluent theme with the
 // colours of the views that use them.
 using Avalonia;

@@ -28,7 +28,7 @@ namespace mireTro.Installer.Ui.Themes
         }
     }
 
-    public partial class ey
+    public partial class CompiledThemes
     {
         /// <summary>
         /// Adds the compiled themes under the keys the views use.
@@ -55,15 +55,15 @@ namespace mireTro.Installer.Ui.Themes
         }
 
         /// <summary>The namespace table of CheckBox.axaml.</summary>
-        internal sealed class fc : XamlXmlNamespaceInfoProvider
+        internal sealed class CheckBoxNamespaceInfo : XamlXmlNamespaceInfoProvider
         {
-            public new static readonly fc Singleton = new();
+            public new static readonly CheckBoxNamespaceInfo Singleton = new();
         }
 
         /// <summary>The namespace table of TextBox.axaml.</summary>
-        internal sealed class fd : XamlXmlNamespaceInfoProvider
+        internal sealed class TextBoxNamespaceInfo : XamlXmlNamespaceInfoProvider
         {
-            public new static readonly fd Singleton = new();
+            public new static readonly TextBoxNamespaceInfo Singleton = new();
         }
 
         internal partial class XamlClosure_4
@@ -153,13 +153,13 @@ namespace mireTro.Installer.Ui.Themes
 
         /// <summary>
         /// The "CheckBox" theme's context, focus border and template are the ones CheckBox.axaml
-        /// compiled into ey.
+        /// compiled into CompiledThemes.
         /// </summary>
         private partial class ThemeBuildClosure
         {
-            private static XamlIlContext.Context<ResourceDictionary> CreateContext(IServiceProvider sp) => ey.XamlClosure_4.CreateContext(sp);
-            private static object Build_2(IServiceProvider sp) => ey.XamlClosure_4.Build_2(sp);
-            private static object Build_3(IServiceProvider sp) => ey.XamlClosure_4.Build_3(sp);
+            private static XamlIlContext.Context<ResourceDictionary> CreateContext(IServiceProvider sp) => CompiledThemes.XamlClosure_4.CreateContext(sp);
+            private static object Build_2(IServiceProvider sp) => CompiledThemes.XamlClosure_4.Build_2(sp);
+            private static object Build_3(IServiceProvider sp) => CompiledThemes.XamlClosure_4.Build_3(sp);
         }
     }
 }

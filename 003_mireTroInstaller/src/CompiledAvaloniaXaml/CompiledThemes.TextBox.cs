@@ -20,7 +20,7 @@ using Avalonia.Platform;
 #pragma warning disable 612, 618
 #nullable enable
 namespace mireTro.Installer.Ui.Themes {
-    public partial class ey
+    public partial class CompiledThemes
     {
         private partial class XamlClosure_5
         {
@@ -212,7 +212,7 @@ namespace mireTro.Installer.Ui.Themes {
                 var __xamlIlParent = param;
                 // Each builder call gets a fresh context that points at the TextBox.axaml
                 // resource, so relative resource lookups resolve against that file.
-                var __xamlIlContext = new XamlIlContext.Context<global::Avalonia.Controls.ResourceDictionary>(__xamlIlParent, new object[] { ey.fd.Singleton }, "avares://mireTro-Installer/Ui/Styles/TextBox.axaml");
+                var __xamlIlContext = new XamlIlContext.Context<global::Avalonia.Controls.ResourceDictionary>(__xamlIlParent, new object[] { CompiledThemes.TextBoxNamespaceInfo.Singleton }, "avares://mireTro-Installer/Ui/Styles/TextBox.axaml");
                 // With a null provider, or one without a root object provider, the context is
                 // returned with no RootObject set. Building still works, but nothing is linked to
                 // an enclosing dictionary.

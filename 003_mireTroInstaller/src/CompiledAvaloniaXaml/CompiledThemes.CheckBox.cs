@@ -5,7 +5,7 @@
 #pragma warning disable 169
 namespace mireTro.Installer.Ui.Themes
 {
-    public partial class ey
+    public partial class CompiledThemes
     {
         partial class XamlClosure_4
         {
@@ -18,7 +18,7 @@ namespace mireTro.Installer.Ui.Themes
                 // The context carries the resource URI of the check box style, which is used to
                 // resolve relative resources and for diagnostics.
                 var __parentContext = new global::XamlIlContext.Context<global::Avalonia.Controls.ResourceDictionary>(p, 
-                new object[]{(object)(global::mireTro.Installer.Ui.Themes.ey.fc.Singleton)}
+                new object[]{(object)(global::mireTro.Installer.Ui.Themes.CompiledThemes.CheckBoxNamespaceInfo.Singleton)}
                 , @"avares://mireTro-Installer/Ui/Styles/CheckBox.axaml");
                 // With no service provider, or no root object, RootObject stays unset and the
                 // context still builds.

@@ -13,7 +13,7 @@ using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 
 namespace mireTro.Installer.Ui.Themes {
-    public partial class ey {
+    public partial class CompiledThemes {
         private partial class XamlClosure_3 {
             /// <summary>
             /// Theme for the primary button. Colour and shape are set on the button and reach the
