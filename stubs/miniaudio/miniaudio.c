@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native miniaudio library (libminiaudio.so) and the machine's sound devices.
- * It exports what 002_MIROLORSdkNet/src/Core/Audio/Interop/MiniAudioNative.cs imports and offers
+ * It exports what MIROLOR.Sdk.Net/src/Core/Audio/Interop/MiniAudioNative.cs imports and offers
  * one backend (PulseAudio) with one capture and two playback devices. A started device runs its
  * own thread that calls the data callback once per period (960 frames = 20 ms at 48 kHz):
  *   MINIAUDIO_CAPTURE_FILE  raw float32 samples (interleaved, native endianness) that capture

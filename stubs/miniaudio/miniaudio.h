@@ -1,7 +1,7 @@
 /*
  * Stand-in for the native miniaudio library (libminiaudio.so) and the machine's sound devices.
  * The layouts mirror the managed declarations in
- * 002_MIROLORSdkNet/src/Core/Audio/Interop/ (MiniAudioNative.cs, ma_structs.cs, ma_enums.cs,
+ * MIROLOR.Sdk.Net/src/Core/Audio/Interop/ (MiniAudioNative.cs, ma_structs.cs, ma_enums.cs,
  * ma_log_callback.cs): field order and types must stay identical, as the structs cross the
  * boundary by value and through pointers. Only fixed-size types and pointers are used, so the
  * layout is the same on every LP64 target (x86-64, Arm64).

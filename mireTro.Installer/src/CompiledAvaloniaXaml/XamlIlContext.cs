@@ -1,6 +1,6 @@
 // The context the compiled theme builders work in, as the XAML compiler's own context. It lives
 // outside the CompiledAvaloniaXaml namespace, which the XAML compiler fills with its own types.
-// The client compiles this file too (001_QuamerioMiretro/mireTro.csproj).
+// The client compiles this file too (Quamerio.Miretro/mireTro.csproj).
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.XamlIl.Runtime;
