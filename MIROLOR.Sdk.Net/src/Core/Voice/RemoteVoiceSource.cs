@@ -96,14 +96,14 @@ internal sealed class RemoteVoiceSource : IDisposable
         bool lastPacketReceived;
         bool usePLC = false;
 
+        // Held until the method returns, so Flush cannot reset the decoder or gain state during
+        // the decode below.
         using var scope = _lock.EnterScope();
-        {
-            // Always try to get the next packet from the buffer
-            _jitterBuffer.TryGetNext(out opusFrame, out opusFrameSize, out sequenceCounter);
-            // The flag is read under the same lock as the dequeue, so an end-of-stream packet
-            // cannot be missed between the two.
-            lastPacketReceived = _lastPacketReceived;
-        }
+        // Always try to get the next packet from the buffer
+        _jitterBuffer.TryGetNext(out opusFrame, out opusFrameSize, out sequenceCounter);
+        // The flag is read under the same lock as the dequeue, so an end-of-stream packet
+        // cannot be missed between the two.
+        lastPacketReceived = _lastPacketReceived;
 
         if (_decoder != null)
         {
