@@ -34,9 +34,9 @@ public class MirolorClient : IDisposable
     private bool _txUpdatePending;
     private readonly object _pttLock = new();
 
-    private EventHandler<ApiServerConnectedEventArgs>? ApiServerConnected;
-    private EventHandler<ApiServerDisconnectedEventArgs>? ApiServerDisconnected;
-    private EventHandler<PttStateChangedEventArgs>? PttStateChanged;
+    public event EventHandler<ApiServerConnectedEventArgs>? ApiServerConnected;
+    public event EventHandler<ApiServerDisconnectedEventArgs>? ApiServerDisconnected;
+    public event EventHandler<PttStateChangedEventArgs>? PttStateChanged;
 
     /// <summary>
     /// History of radio transmissions per frequency.

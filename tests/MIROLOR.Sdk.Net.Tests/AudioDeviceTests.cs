@@ -54,6 +54,11 @@ public sealed class AudioDeviceTests : IDisposable
         {
             Assert.True(WaitUntil(() => ReadPlayback(device.Id).Length >= 960), device.Name);
         }
+
+        // A backend that fails to start leaves no context; choosing the working one again starts it afresh.
+        Assert.False(client.SetAudioBackend(AudioBackend.Alsa));
+        Assert.True(client.SetAudioBackend(AudioBackend.PulseAudio));
+        Assert.True(client.SetCaptureDevice(Assert.Single(capture!.Devices).Id));
     }
 
     [Fact]

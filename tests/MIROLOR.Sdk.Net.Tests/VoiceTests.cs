@@ -73,9 +73,14 @@ public class VoiceTests : IAsyncLifetime
         var elsewhere = Client("1000003", "secret3", "EF56", 121_500_000, transmit: false);
         var heard = new TaskCompletionSource<string>();
         var heardElsewhere = false;
+        var apiConnected = false;
+        var ptt = new List<bool>();
+        sender.ApiServerConnected += (_, _) => apiConnected = true;
+        sender.PttStateChanged += (_, e) => ptt.Add(e.IsPressed);
         receiver.StationRxBegin += (_, e) => heard.TrySetResult(e.Callsign);
         elsewhere.StationRxBegin += (_, _) => heardElsewhere = true;
         await Task.WhenAll(Connect(sender), Connect(receiver), Connect(elsewhere));
+        Assert.True(apiConnected);
         await Task.Delay(500);
 
         var playbackFile = Path.Combine(_dir, "standin-speakers.f32");
@@ -84,6 +89,7 @@ public class VoiceTests : IAsyncLifetime
         await Task.Delay(1000);
         sender.SetPtt(false);
 
+        Assert.Equal([true, false], ptt);
         Assert.False(heardElsewhere);
         var played = System.Runtime.InteropServices.MemoryMarshal.Cast<byte, float>(File.ReadAllBytes(playbackFile)).ToArray();
         Assert.Contains(played, s => Math.Abs(s) > 0.05f);

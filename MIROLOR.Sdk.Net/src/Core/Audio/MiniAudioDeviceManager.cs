@@ -131,7 +131,10 @@ internal class MiniAudioDeviceManager : IDisposable
         StopSpeakerDevice();
         StopHeadsetDevice();
 
-        MiniAudioNative.ma_context_uninit(_context);
+        if (_contextInitialized)
+        {
+            MiniAudioNative.ma_context_uninit(_context);
+        }
 
         _backend = ToMaBackend(backend);
         var config = MiniAudioNative.ma_context_config_init();
@@ -140,11 +143,12 @@ internal class MiniAudioDeviceManager : IDisposable
         // Passing a single backend restricts the context to it, while the constructor passes an
         // empty list so that miniaudio picks its default order.
         var result = MiniAudioNative.ma_context_init([_backend], ref config, _context);
-        // If this fails, the earlier context has already been uninitialized and the flag and
-        // active backend still describe it.
+        // If this fails, the earlier context has already been uninitialized, so the flag is
+        // cleared: a later call for any backend, the earlier one included, initializes afresh.
         if (result != ma_result.success)
         {
             _logger?.LogWarning("Failed to reinitialize MiniAudio context: {Result}", result);
+            _contextInitialized = false;
             return false;
         }
 
@@ -686,13 +690,14 @@ internal class MiniAudioDeviceManager : IDisposable
             return;
         }
 
-        // The flag changes before the device restarts, so the headset callback may see the new
-        // channel count while the old device is still running.
+        // The running headset device stops before the flag changes, so its callback never sees a
+        // channel count that its buffer was not opened with.
+        var deviceId = _headsetDeviceStarted ? _headsetDeviceId : string.Empty;
+        StopHeadsetDevice();
         _splitAudioChannels = enable;
 
-        if (_headsetDeviceStarted && !string.IsNullOrEmpty(_headsetDeviceId))
+        if (!string.IsNullOrEmpty(deviceId))
         {
-            var deviceId = _headsetDeviceId;
             // Clearing the stored ID defeats the "already active" short-circuit and forces a real
             // restart with the new channel count.
             _headsetDeviceId = string.Empty;

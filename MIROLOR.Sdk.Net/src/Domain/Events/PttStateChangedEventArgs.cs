@@ -8,15 +8,14 @@ namespace MIROLOR.Sdk.Net.Domain.Events;
 public sealed class PttStateChangedEventArgs : MirolorClientEventArgs
 {
     /// <summary>
-    /// IsPressed has only an init accessor, so the value is set once at construction and kept only
-    /// in this field.
+    /// IsPressed is set once at construction and kept in this field.
     /// </summary>
     private readonly bool _isPressed;
 
     /// <summary>
-    /// Sets a value indicating whether the PTT is pressed.
+    /// Gets a value indicating whether the PTT is pressed.
     /// </summary>
-    public bool IsPressed { init => _isPressed = value; }
+    public bool IsPressed { get => _isPressed; init => _isPressed = value; }
 
     /// <summary>
     /// Initializes a new instance of <see cref="PttStateChangedEventArgs"/>.
