@@ -691,16 +691,14 @@ internal class MiniAudioDeviceManager : IDisposable
         }
 
         // The running headset device stops before the flag changes, so its callback never sees a
-        // channel count that its buffer was not opened with.
+        // channel count that its buffer was not opened with, and SetHeadsetDevice, finding it
+        // stopped, opens it again with the new count.
         var deviceId = _headsetDeviceStarted ? _headsetDeviceId : string.Empty;
         StopHeadsetDevice();
         _splitAudioChannels = enable;
 
         if (!string.IsNullOrEmpty(deviceId))
         {
-            // Clearing the stored ID defeats the "already active" short-circuit and forces a real
-            // restart with the new channel count.
-            _headsetDeviceId = string.Empty;
             SetHeadsetDevice(deviceId);
         }
     }
